@@ -351,11 +351,12 @@ namespace GeoViewer
 
                 try
                 {
-                    // strMapCachePath is the cache directory taken before "%M%" is replaced and
-                    // without a leading backslash. The per-map geotransform .xml and capabilities
-                    // .cap files go there, while tiles go below strMapCache after the replacement.
+                    // strMapCachePath is the cache directory with "%M%" replaced and without a
+                    // leading backslash. The per-map geotransform .xml and capabilities .cap files
+                    // go there, and the tiles below it.
                     // In mode 1 the .xml is deleted first so that it is rebuilt from the raster;
                     // File.Delete does not throw when the file is missing.
+                    strMapCache = strMapCache.Replace("%M%", strMatrix);
                     string strMapCachePath = strMapCache;
                     if (strMapCachePath != "")
                     {
@@ -366,12 +367,11 @@ namespace GeoViewer
 
                     try
                     {
-                        strMapCache = strMapCache.Replace("%M%", strMatrix);
                         if (strMapCache != "")
                         {
                             if (!Directory.Exists(strMapCache)) Directory.CreateDirectory(strMapCache);
                             // A cache given as a single backslash becomes empty, so tile paths
-                            // then start with one backslash.
+                            // then start with one separator.
                             if (strMapCache == "\\") strMapCache = "";
                         }
                         // Bildverzeichnis ggf. anlegen
@@ -380,7 +380,7 @@ namespace GeoViewer
                             // One folder per map name is created; the Exists check makes the
                             // repeated passes of the outer loop harmless.
                             strMapName[i] = strMapName[i].Replace("%M%", strMatrix);
-                            if (!Directory.Exists(strMapCache + "\\" + strMapName[i])) Directory.CreateDirectory(strMapCache + "\\" + strMapName[i]);
+                            if (!Directory.Exists(strMapCache + Path.DirectorySeparatorChar + strMapName[i])) Directory.CreateDirectory(strMapCache + Path.DirectorySeparatorChar + strMapName[i]);
                         }
                     }
                     catch
@@ -390,10 +390,10 @@ namespace GeoViewer
 
                     // Erstinitialisierung Kacheln
                     if (iErstinitialisierung == 1)
-                        File.Delete(strMapCachePath + "\\" + strMapName[iSeg] + ".xml");
+                        File.Delete(strMapCachePath + Path.DirectorySeparatorChar + strMapName[iSeg] + ".xml");
 
                     // Kartenparameter aus XML-Datei aktualisieren
-                    if (iErstinitialisierung == 2 && File.Exists(strMapCachePath + "\\" + strMapName[iSeg] + ".xml"))
+                    if (iErstinitialisierung == 2 && File.Exists(strMapCachePath + Path.DirectorySeparatorChar + strMapName[iSeg] + ".xml"))
                     {
                         // Mode 2 with an existing geotransform XML reads the parameters from that
                         // file only and never opens the raster, so raster[iSeg] stays null.
@@ -402,7 +402,7 @@ namespace GeoViewer
                         // tiles are simply not drawn.
                         try
                         {
-                            using (StreamReader sr = new StreamReader(strMapCachePath + "\\" + strMapName[iSeg] + ".xml", Encoding.UTF8))
+                            using (StreamReader sr = new StreamReader(strMapCachePath + Path.DirectorySeparatorChar + strMapName[iSeg] + ".xml", Encoding.UTF8))
                             {
                                 XmlDocument doc = new XmlDocument();
                                 doc.Load(sr);
@@ -428,7 +428,7 @@ namespace GeoViewer
                     {
                         // In mode 2 without a geotransform XML, either the raster file or a WMS
                         // path is required.
-                        if (iErstinitialisierung == 2 && !File.Exists(strMapCachePath + "\\" + strMapName[iSeg] + ".xml") && !File.Exists(strMapPath[iSeg]) && !bWmsProtokol[iSeg])
+                        if (iErstinitialisierung == 2 && !File.Exists(strMapCachePath + Path.DirectorySeparatorChar + strMapName[iSeg] + ".xml") && !File.Exists(strMapPath[iSeg]) && !bWmsProtokol[iSeg])
                         {
                             return "Kartenparameter fehlen, GeoViewer kann nicht gestartet werden!";
                         }
@@ -533,13 +533,13 @@ namespace GeoViewer
 
                                 p8.InnerText = zonenumber[iSeg].ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 node.AppendChild(p8);
-                                doc.Save(strMapCachePath + "\\" + strMapName[iSeg] + ".xml");
+                                doc.Save(strMapCachePath + Path.DirectorySeparatorChar + strMapName[iSeg] + ".xml");
 
                                 // Reading back the file just written fills the arrays from the
                                 // stored text, in the same way as the mode-2 path.
                                 try
                                 {
-                                    using (StreamReader sr = new StreamReader(strMapCachePath + "\\" + strMapName[iSeg] + ".xml", Encoding.UTF8))
+                                    using (StreamReader sr = new StreamReader(strMapCachePath + Path.DirectorySeparatorChar + strMapName[iSeg] + ".xml", Encoding.UTF8))
                                     {
                                         doc = new XmlDocument();
                                         doc.Load(sr);
@@ -621,7 +621,7 @@ namespace GeoViewer
                             // The capabilities are stored as <name>.cap in the cache directory and
                             // reloaded from there. The default namespace is removed from the text
                             // so that the file Server reads has no namespace.
-                            strCapabilities[iSeg] = strMapCachePath + "\\" + strMapName[iSeg] + ".cap";
+                            strCapabilities[iSeg] = strMapCachePath + Path.DirectorySeparatorChar + strMapName[iSeg] + ".cap";
                             File.Delete(strCapabilities[iSeg]);
                             copyStreamToFile(resWms.GetResponseStream(), strCapabilities[iSeg]);
                             XmlDocument doc = new XmlDocument();
@@ -721,7 +721,7 @@ namespace GeoViewer
                         XmlElement p16 = doc2.CreateElement("Zone");
                         p16.InnerText = zonenumber[iSeg].ToString(System.Globalization.CultureInfo.InvariantCulture);
                         node2.AppendChild(p16);
-                        doc2.Save(strMapCachePath + "\\" + strMapName[iSeg] + ".xml");
+                        doc2.Save(strMapCachePath + Path.DirectorySeparatorChar + strMapName[iSeg] + ".xml");
                     }
                 }
                 catch (Exception ex)
@@ -1041,9 +1041,9 @@ namespace GeoViewer
 
                             if (strMapPath[iZoomMap].ToLower().EndsWith(".tpk"))
                             {
-                                string tpkPath = strMapCache + "\\" + strMapName[iZoomMap];
+                                string tpkPath = strMapCache + Path.DirectorySeparatorChar + strMapName[iZoomMap];
                                 if (!Directory.Exists(tpkPath)) Directory.CreateDirectory(tpkPath);
-                                strPath = tpkPath + "\\" + iZoomMap + "_" + lImageX + "_" + lImageY + ".png";
+                                strPath = tpkPath + Path.DirectorySeparatorChar + iZoomMap + "_" + lImageX + "_" + lImageY + ".png";
                             }
                             else
                             {
@@ -1052,7 +1052,7 @@ namespace GeoViewer
                                 // and it is drawn over the whole bitmap.
                                 if (!wmsUseMapCache[iZoomMap])
                                 {
-                                    strPath = strMapCache + "\\temp.jpg";
+                                    strPath = strMapCache + Path.DirectorySeparatorChar + "temp.jpg";
                                     File.Delete(strPath);
                                     rectDest = new Rectangle(0, 0, iWholeWidth, iWholeHeight);
                                 }
@@ -1066,15 +1066,15 @@ namespace GeoViewer
                                     long lFolder = (((lImageY * (int)iMatrixX[iZoomMap] + lImageX) / lMapCacheSplit) * lMapCacheSplit);
                                     string strCachePath;
                                     if (bWmsProtokol[iZoomMap])
-                                        strCachePath = strMapCache + "\\" + strMapName[iZoomMap] + string.Format("\\{0,6:000000}", lFolder);
+                                        strCachePath = strMapCache + Path.DirectorySeparatorChar + strMapName[iZoomMap] + Path.DirectorySeparatorChar + string.Format("{0,6:000000}", lFolder);
                                     else
-                                        strCachePath = strMapCache + "\\" + strMapName[iZoomMap] + string.Format("\\{0,6:000000}", lFolder);
+                                        strCachePath = strMapCache + Path.DirectorySeparatorChar + strMapName[iZoomMap] + Path.DirectorySeparatorChar + string.Format("{0,6:000000}", lFolder);
 
                                     if (!Directory.Exists(strCachePath)) Directory.CreateDirectory(strCachePath);
                                     if (bWmsProtokol[iZoomMap])
-                                        strPath = strCachePath + string.Format("\\{0,6:000000}", (lImageY * iMatrixX[iZoomMap] + lImageX)) + ".jpg";
+                                        strPath = strCachePath + Path.DirectorySeparatorChar + string.Format("{0,6:000000}", (lImageY * iMatrixX[iZoomMap] + lImageX)) + ".jpg";
                                     else
-                                        strPath = strCachePath + string.Format("\\{0,6:000000}", (lImageY * iMatrixX[iZoomMap] + lImageX)) + ".tif";
+                                        strPath = strCachePath + Path.DirectorySeparatorChar + string.Format("{0,6:000000}", (lImageY * iMatrixX[iZoomMap] + lImageX)) + ".tif";
                                 }
                             }
 
@@ -2193,7 +2193,7 @@ namespace GeoViewer
             {
                 try
                 {
-                    Directory.Delete(instance.strMapCache + "\\" + instance.strMapName[i], true);
+                    Directory.Delete(instance.strMapCache + Path.DirectorySeparatorChar + instance.strMapName[i], true);
                 }
                 catch
                 { }
@@ -2211,7 +2211,7 @@ namespace GeoViewer
                         // + 5) / 80 * 100 = 31. The value starts again at 0 for each map.
                         StreamWriter log;
                         //begin of file
-                        log = new StreamWriter(instance.strPositionPath + "\\status.txt");
+                        log = new StreamWriter(instance.strPositionPath + Path.DirectorySeparatorChar + "status.txt");
 
                         //continue writing
                         log.WriteLine(string.Format("{0}", (int)((y * (float)(int)instance.iMatrixX[j] + x) / ((int)instance.iMatrixX[j] * (int)instance.iMatrixY[j]) * 100)));
@@ -2223,8 +2223,8 @@ namespace GeoViewer
                         // to a multiple of lMapCacheSplit. The two must match, or painting will
                         // not find the tiles.
                         long lFolder = (((y * (int)instance.iMatrixX[j] + x) / instance.lMapCacheSplit) * instance.lMapCacheSplit);
-                        Directory.CreateDirectory(instance.strMapCache + "\\" + instance.strMapName[j] + "\\" + String.Format("{0,6:000000}", lFolder));
-                        string strPath = instance.strMapCache + "\\" + instance.strMapName[j] + "\\" + String.Format("{0,6:000000}\\{1,6:000000}.tif", lFolder, (y * (int)instance.iMatrixX[j] + x));
+                        Directory.CreateDirectory(instance.strMapCache + Path.DirectorySeparatorChar + instance.strMapName[j] + Path.DirectorySeparatorChar + String.Format("{0,6:000000}", lFolder));
+                        string strPath = instance.strMapCache + Path.DirectorySeparatorChar + instance.strMapName[j] + Path.DirectorySeparatorChar + String.Format("{0,6:000000}{2}{1,6:000000}.tif", lFolder, (y * (int)instance.iMatrixX[j] + x), Path.DirectorySeparatorChar);
 
                         // Tiles at the right and bottom edges are cut to the pixel size of the
                         // layout.
@@ -2289,7 +2289,7 @@ namespace GeoViewer
                     File.Delete(tmpf);
 
                     // "999" in status.txt marks completion.
-                    sw = new StreamWriter(instance.strPositionPath + "\\status.txt");
+                    sw = new StreamWriter(instance.strPositionPath + Path.DirectorySeparatorChar + "status.txt");
                     sw.Write("999");
                     sw.Close();
                 }
@@ -3381,7 +3381,7 @@ namespace GeoViewer
         }
 
 
-        public bool Printscreen(string strPrintPfad, string strPrintName, float scale)
+        public bool Printscreen(string strPrintPfad, string strPrintName, float scale = 1)
         {
             try
             {

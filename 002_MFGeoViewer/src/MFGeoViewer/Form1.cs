@@ -260,9 +260,9 @@ namespace MFGeoViewer
             // MF.GeoViewer_Pfade.ini can move the main ini and position.xml. %Username% is
             // replaced, an empty value means the program folder, and "\" means an empty prefix, so
             // later paths start at the drive root.
-            if (File.Exists(Program.strIniPath + "\\MF.GeoViewer_Pfade.ini"))
+            if (File.Exists(Program.strIniPath + Path.DirectorySeparatorChar + "MF.GeoViewer_Pfade.ini"))
             {
-                iniArgs = new IniParser(Program.strIniPath + "\\MF.GeoViewer_Pfade.ini");
+                iniArgs = new IniParser(Program.strIniPath + Path.DirectorySeparatorChar + "MF.GeoViewer_Pfade.ini");
                 if (iniArgs.GetValue("Pfade", "MF.GeoViewer.ini_Pfad") != null)
                 {
                     Program.strIniPath = iniArgs.GetValue("Pfade", "MF.GeoViewer.ini_Pfad");
@@ -284,7 +284,7 @@ namespace MFGeoViewer
             str3 = null;
             // From here strIniPath is the full file path, not a folder. The map control receives
             // that file path.
-            Program.strIniPath += "\\MF.GeoViewer.ini";
+            Program.strIniPath += Path.DirectorySeparatorChar + "MF.GeoViewer.ini";
             iniArgs = new IniParser(Program.strIniPath);
             if (File.Exists(Program.strIniPath))
             {
@@ -296,8 +296,8 @@ namespace MFGeoViewer
 
                 if (iniArgs.GetValue("Printscreen", "Pfad") != null) strPrintPfad = iniArgs.GetValue("Printscreen", "Pfad");
                 if (iniArgs.GetValue("Printscreen", "Name") != null) strPrintPrefix = iniArgs.GetValue("Printscreen", "Name");
-                // Adds a trailing backslash so file names can be appended directly.
-                if (strPrintPfad != "") if (strPrintPfad[strPrintPfad.Length - 1] != '\\') strPrintPfad += "\\";
+                // Adds a trailing separator so file names can be appended directly.
+                if (strPrintPfad != "") if (strPrintPfad[strPrintPfad.Length - 1] != Path.DirectorySeparatorChar) strPrintPfad += Path.DirectorySeparatorChar;
                 try
                 {
                     if (strPrintPfad != null) Directory.CreateDirectory(strPrintPfad);
@@ -555,7 +555,7 @@ namespace MFGeoViewer
                 // instead of showing a dialog.
                 if (Program.strParameter == "RLP" || Program.strParameter == "Hessen" || Program.strParameter == "MFNG")
                 {
-                    StreamWriter sw = new StreamWriter(Program.strPositionPath + "\\error.txt", false, System.Text.Encoding.Default);
+                    StreamWriter sw = new StreamWriter(Program.strPositionPath + Path.DirectorySeparatorChar + "error.txt", false, System.Text.Encoding.Default);
                     sw.WriteLine("MF.GeoViewer.ini fehlt, GeoViewer kann nicht gestartet werden!");
                     sw.Close();
                 }
@@ -592,7 +592,7 @@ namespace MFGeoViewer
             {
                 if (Program.strParameter == "RLP" || Program.strParameter == "Hessen" || Program.strParameter == "MFNG")
                 {
-                    StreamWriter sw = new StreamWriter(Program.strPositionPath + "\\error.txt", false, System.Text.Encoding.Default);
+                    StreamWriter sw = new StreamWriter(Program.strPositionPath + Path.DirectorySeparatorChar + "error.txt", false, System.Text.Encoding.Default);
                     sw.WriteLine(er.Message + " GeoViewer kann nicht gestartet werden!");
                     sw.Close();
                 }
@@ -606,7 +606,7 @@ namespace MFGeoViewer
             {
                 if (Program.strParameter == "RLP" || Program.strParameter == "Hessen" || Program.strParameter == "MFNG")
                 {
-                    StreamWriter sw = new StreamWriter(Program.strPositionPath + "\\error.txt", false, System.Text.Encoding.Default);
+                    StreamWriter sw = new StreamWriter(Program.strPositionPath + Path.DirectorySeparatorChar + "error.txt", false, System.Text.Encoding.Default);
                     sw.WriteLine("GeoViewer kann nicht gestartet werden, da keine Karte konfiguriert ist!");
                     sw.Close();
                 }
@@ -847,7 +847,7 @@ namespace MFGeoViewer
                         {
                             if (Program.strParameter == "RLP" || Program.strParameter == "Hessen" || Program.strParameter == "MFNG")
                             {
-                                StreamWriter sw = new StreamWriter(Program.strPositionPath + "\\error.txt", false, System.Text.Encoding.Default);
+                                StreamWriter sw = new StreamWriter(Program.strPositionPath + Path.DirectorySeparatorChar + "error.txt", false, System.Text.Encoding.Default);
                                 sw.WriteLine("Demoversion (Demo-Zeitraum abgelaufen)");
                                 sw.WriteLine("0");
                                 sw.WriteLine(strKey1);
@@ -881,7 +881,7 @@ namespace MFGeoViewer
                             else strMessage = ("Demoversion (xxx Tage)").Replace("xxx", lLic.ToString());
                             if (Program.strParameter == "RLP" || Program.strParameter == "Hessen" || Program.strParameter == "MFNG")
                             {
-                                StreamWriter sw = new StreamWriter(Program.strPositionPath + "\\error.txt", false, System.Text.Encoding.Default);
+                                StreamWriter sw = new StreamWriter(Program.strPositionPath + Path.DirectorySeparatorChar + "error.txt", false, System.Text.Encoding.Default);
                                 sw.WriteLine(strMessage);
                                 sw.WriteLine(lLic.ToString());
                                 sw.WriteLine(strKey1);
@@ -904,7 +904,7 @@ namespace MFGeoViewer
                             if (Program.strParameter == "RLP" || Program.strParameter == "Hessen" || Program.strParameter == "MFNG")
                             {
                                 string strMessage = ("Demoversion");
-                                StreamWriter sw = new StreamWriter(Program.strPositionPath + "\\error.txt", false, System.Text.Encoding.Default);
+                                StreamWriter sw = new StreamWriter(Program.strPositionPath + Path.DirectorySeparatorChar + "error.txt", false, System.Text.Encoding.Default);
                                 sw.WriteLine(strMessage);
                                 sw.WriteLine(lLic.ToString());
                                 sw.WriteLine(strKey1);
@@ -962,7 +962,7 @@ namespace MFGeoViewer
                 {
                     if (Program.strParameter == "RLP" || Program.strParameter == "Hessen" || Program.strParameter == "MFNG")
                     {
-                        StreamWriter sw = new StreamWriter(Program.strPositionPath + "\\error.txt", false, System.Text.Encoding.Default);
+                        StreamWriter sw = new StreamWriter(Program.strPositionPath + Path.DirectorySeparatorChar + "error.txt", false, System.Text.Encoding.Default);
                         sw.WriteLine(ret);
                         sw.Close();
                     }
@@ -1152,12 +1152,12 @@ namespace MFGeoViewer
         {
             try
             {
-                StreamReader sr = new StreamReader(Program.strPositionPath + "\\status.txt", Encoding.ASCII);
+                StreamReader sr = new StreamReader(Program.strPositionPath + Path.DirectorySeparatorChar + "status.txt", Encoding.ASCII);
                 string status = sr.ReadLine();
                 sr.Close();
                 if (status == "999")
                 {
-                    System.IO.File.Delete(Program.strPositionPath + "\\status.txt");
+                    System.IO.File.Delete(Program.strPositionPath + Path.DirectorySeparatorChar + "status.txt");
                     iErstinitialisierung = 2;
                 }
                 else
@@ -1488,7 +1488,7 @@ namespace MFGeoViewer
                     node.AppendChild(element);
                 }
 
-                doc.Save(Program.strPositionPath + "\\position.xml");
+                doc.Save(Program.strPositionPath + Path.DirectorySeparatorChar + "position.xml");
             }
         }
 
@@ -1548,7 +1548,7 @@ namespace MFGeoViewer
                     element.InnerText = pos0text;
                     node.AppendChild(element);
 
-                    doc.Save(Program.strPositionPath + "\\position.xml");
+                    doc.Save(Program.strPositionPath + Path.DirectorySeparatorChar + "position.xml");
                 }
 
                 if (Program.strParameter == "wfp")

@@ -270,11 +270,11 @@ namespace MFGeoViewer
                 }
                 if (!Program.bKlmFile && !Program.bGeoDb)
                 {
-                    if (File.Exists(Program.strPositionPath + "\\position.xml"))
+                    if (File.Exists(Program.strPositionPath + Path.DirectorySeparatorChar + "position.xml"))
                     {
                         try
                         {
-                            using (StreamReader sr = new StreamReader(Program.strPositionPath + "\\position.xml", Encoding.UTF8))
+                            using (StreamReader sr = new StreamReader(Program.strPositionPath + Path.DirectorySeparatorChar + "position.xml", Encoding.UTF8))
                             {
                                 System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
                                 doc.XmlResolver = null;
@@ -342,8 +342,8 @@ namespace MFGeoViewer
                                     catch
                                     {
                                         MessageBox.Show("Falsches Positions-Format wurde übergeben!", "DralaVia GeoViewer");
-                                        File.Delete(Program.strPositionPath + "\\position.alt.xml");
-                                        File.Move(Program.strPositionPath + "\\position.xml", Program.strPositionPath + "\\position.alt.xml");
+                                        File.Delete(Program.strPositionPath + Path.DirectorySeparatorChar + "position.alt.xml");
+                                        File.Move(Program.strPositionPath + Path.DirectorySeparatorChar + "position.xml", Program.strPositionPath + Path.DirectorySeparatorChar + "position.alt.xml");
                                         return;
                                     }
                                 }
@@ -418,8 +418,8 @@ namespace MFGeoViewer
                                             catch
                                             {
                                                 MessageBox.Show("Falsches Positions-Format wurde übergeben!", "DralaVia GeoViewer");
-                                                File.Delete(Program.strPositionPath + "\\position.alt.xml");
-                                                File.Move(Program.strPositionPath + "\\position.xml", Program.strPositionPath + "\\position.alt.xml");
+                                                File.Delete(Program.strPositionPath + Path.DirectorySeparatorChar + "position.alt.xml");
+                                                File.Move(Program.strPositionPath + Path.DirectorySeparatorChar + "position.xml", Program.strPositionPath + Path.DirectorySeparatorChar + "position.alt.xml");
                                                 return;
                                             }
                                         }
@@ -453,7 +453,7 @@ namespace MFGeoViewer
                     form1.bCanSetPolter = true;
                     form1.bAbfuhrkarte = false;
                 }
-                if (m.Msg == Program._msgPosition && File.Exists(Program.strPositionPath + "\\position.xml"))
+                if (m.Msg == Program._msgPosition && File.Exists(Program.strPositionPath + Path.DirectorySeparatorChar + "position.xml"))
                 {
                     form1.geoViewerControl1.bShowPolter = true;
                 }

@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using MFGeoViewer;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MFGeoViewer.Tests
+{
+    /// <summary>
+    /// Starts MFGeoViewer as its Main does, in a folder of the test's own: MF.GeoViewer_Pfade.ini
+    /// beside the exe points the ini and position.xml there. Dialogs are answered as they open
+    /// (their texts are kept in Messages), and once the map shows, the job runs on the UI thread;
+    /// the program is closed after it.
+    /// </summary>
+    public class App
+    {
+        public readonly string Dir;
+        public readonly List<string> Messages = new List<string>();
+        /// <summary>Answers an open dialog; the default presses its first button.</summary>
+        public Func<Form, bool> Answer = dialog => false;
+
+        public App(string ini)
+        {
+            Dir = Path.Combine(Path.GetTempPath(), "mfgv-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(Dir);
+            if (ini != null) File.WriteAllText(Ini, ini.Replace("$DIR", Dir));
+        }
+
+        public string Ini { get { return Path.Combine(Dir, "MF.GeoViewer.ini"); } }
+        public string PositionXml { get { return Path.Combine(Dir, "position.xml"); } }
+
+        public static string ExeDir { get { return Path.GetDirectoryName(typeof(Form1).Assembly.Location); } }
+
+        /// <summary>The licence value that starts the demo without its dialog.</summary>
+        public const string NoDialog = "[Lizenz]\nLizenz=47380\n";
+
+        /// <summary>An ini for a map of its own: the raster, steps, tile cache and a window.</summary>
+        public static string StandardIni(string map, string more = "")
+        {
+            return "[Maps]\nKarte=" + map + "\n[Zoom]\nStufen=2500,5000,10000,25000\nStandard=5000\n[MapCache]\nMapCache=$DIR/cache/%M%\nMapCacheSplit=10\n"
+                + "[Matrix]\nX-Pixel=128\nY-Pixel=128\n[Fenster]\nVollbild=0\nBreite=800\nHoehe=600\n" + more;
+        }
+
+        public void Run(string mode, Action<Form1> job)
+        {
+            File.WriteAllText(Path.Combine(ExeDir, "MF.GeoViewer_Pfade.ini"), "[Pfade]\nMF.GeoViewer.ini_Pfad=" + Dir + "\nPosition.xml_Pfad=" + Dir + "\n");
+            Program.bRun = true;
+            Program.bKlmFile = false;
+            Program.bGeoDb = false;
+            Program.strKml = null;
+            Exception error = null;
+            Thread ui = new Thread(() =>
+            {
+                bool started = false;
+                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (dialog is Form2 || dialog.GetType().Name == "MessageBoxForm")
+                        {
+                            Messages.Add(dialog is Form2 ? ((Form2)dialog).label1.Text : (string)Field(dialog, "msgbox_text"));
+                            if (!Answer(dialog)) Click(dialog.Controls.OfType<Button>().OrderBy(b => b.Left).First());
+                            return;
+                        }
+                    }
+                    Form1 form = Application.OpenForms.OfType<Form1>().FirstOrDefault(f => f.Visible && f.Enabled);
+                    if (form == null || started) return;
+                    started = true;
+                    timer.Stop();
+                    try { job(form); }
+                    catch (Exception ex) { error = ex; }
+                    finally { timer.Start(); if (!form.IsDisposed) form.Close(); }
+                };
+                timer.Start();
+                typeof(Program).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { new[] { mode } });
+                timer.Dispose();
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            if (!ui.Join(120000)) throw new TimeoutException("MFGeoViewer did not end");
+            File.Delete(Path.Combine(ExeDir, "MF.GeoViewer_Pfade.ini"));
+            if (error != null) throw new Exception("job failed", error);
+        }
+
+        /// <summary>Lets the program handle its pending messages and timers for a while.</summary>
+        public static void Pump(int milliseconds)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            do { Application.DoEvents(); Thread.Sleep(10); } while (watch.ElapsedMilliseconds < milliseconds);
+        }
+
+        public static object Field(object target, string name)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+                if (field != null) return field.GetValue(target);
+            }
+            throw new MissingFieldException(name);
+        }
+
+        public static object Call(object target, string name, params object[] args)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                MethodInfo method = t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length);
+                if (method != null) return method.Invoke(target, args);
+            }
+            throw new MissingMethodException(name);
+        }
+
+        /// <summary>A click on a button as the user makes it.</summary>
+        public static void Click(Control control)
+        {
+            Call(control, "OnClick", EventArgs.Empty);
+        }
+
+        public static void Key(Control control, Keys key)
+        {
+            Call(control, "OnKeyDown", new KeyEventArgs(key));
+        }
+
+        /// <summary>Presses and releases the mouse on the map at x, y (pixels of the map panel).</summary>
+        public static void Tap(Form1 form, int x, int y, int toX = -1, int toY = -1)
+        {
+            Control panel = (Control)Field(form.geoViewerControl1, "panel1");
+            Call(panel, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            if (toX >= 0) Call(panel, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, toX, toY, 0));
+            Call(panel, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, toX >= 0 ? toX : x, toX >= 0 ? toY : y, 0));
+            Call(panel, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, toX >= 0 ? toX : x, toX >= 0 ? toY : y, 0));
+        }
+
+        /// <summary>The colour of the map as drawn at x, y of the map panel.</summary>
+        public static Color MapPixel(Form1 form, int x, int y)
+        {
+            Control panel = (Control)Field(form.geoViewerControl1, "panel1");
+            return ((Bitmap)panel.BackgroundImage).GetPixel(x, y);
+        }
+    }
+
+    /// <summary>Georeferenced rasters made for the tests with GDAL's gdal_translate.</summary>
+    public static class Raster
+    {
+        /// <summary>A width x height raster, coloured in four quadrants (red, green, blue, yellow
+        /// clockwise from top left) with a one-coloured black band at the bottom, whose corners
+        /// lie at ulx, uly and lrx, lry of srs.</summary>
+        public static string Make(string path, string srs, double ulx, double uly, double lrx, double lry, int width = 512, int height = 512)
+        {
+            using (Bitmap bmp = new Bitmap(width, height, PixelFormat.Format24bppRgb))
+            {
+                using (Graphics g = Graphics.FromImage(bmp))
+                {
+                    g.FillRectangle(Brushes.Red, 0, 0, width / 2, height / 2);
+                    g.FillRectangle(Brushes.Lime, width / 2, 0, width - width / 2, height / 2);
+                    g.FillRectangle(Brushes.Yellow, 0, height / 2, width / 2, height - height / 2);
+                    g.FillRectangle(Brushes.Blue, width / 2, height / 2, width - width / 2, height - height / 2);
+                    for (int i = 0; i < Math.Max(width, height); i += 16) g.DrawLine(Pens.White, i, 0, i, height);
+                    g.FillRectangle(Brushes.Black, 0, height - 128, width, 128);
+                }
+                bmp.Save(path + ".png", ImageFormat.Png);
+            }
+            string format = path.EndsWith(".vrt") ? "VRT" : "GTiff";
+            Tool("gdal_translate", "-q -of " + format + " -a_srs \"" + srs + "\" -a_ullr " + string.Join(" ", new[] { ulx, uly, lrx, lry }.Select(v => v.ToString("R", System.Globalization.CultureInfo.InvariantCulture))) + " \"" + path + ".png\" \"" + path + "\"");
+            return path;
+        }
+
+        /// <summary>Runs a GDAL command line tool and gives what it printed.</summary>
+        public static string Tool(string name, string arguments, string input = null)
+        {
+            ProcessStartInfo info = new ProcessStartInfo(name, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, RedirectStandardError = true };
+            using (Process p = Process.Start(info))
+            {
+                if (input != null) p.StandardInput.Write(input);
+                p.StandardInput.Close();
+                string output = p.StandardOutput.ReadToEnd();
+                string errors = p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                if (p.ExitCode != 0) throw new Exception(name + " failed: " + errors);
+                return output;
+            }
+        }
+    }
+}
