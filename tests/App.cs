@@ -27,11 +27,16 @@ namespace MFGeoViewer.Tests
         /// <summary>Answers an open dialog; the default presses its first button.</summary>
         public Func<Form, bool> Answer = dialog => false;
 
-        public App(string ini)
+        public App()
         {
             Dir = Path.Combine(Path.GetTempPath(), "mfgv-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(Dir);
-            if (ini != null) File.WriteAllText(Ini, ini.Replace("$DIR", Dir));
+        }
+
+        /// <summary>Writes MF.GeoViewer.ini, $DIR standing for the test's folder.</summary>
+        public void WriteIni(string ini)
+        {
+            File.WriteAllText(Ini, ini.Replace("$DIR", Dir));
         }
 
         public string Ini { get { return Path.Combine(Dir, "MF.GeoViewer.ini"); } }
@@ -60,13 +65,18 @@ namespace MFGeoViewer.Tests
             Thread ui = new Thread(() =>
             {
                 bool started = false;
+                Dictionary<Form, int> seen = new Dictionary<Form, int>();
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
                 timer.Tick += (s, e) =>
                 {
                     foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
                     {
-                        if (dialog is Form2 || dialog.GetType().Name == "MessageBoxForm")
+                        if (dialog.Visible && (dialog is Form2 || dialog.GetType().Name == "MessageBoxForm"))
                         {
+                            // A dialog is answered once it has shown for a few ticks, when its own
+                            // message loop surely runs.
+                            seen[dialog] = seen.ContainsKey(dialog) ? seen[dialog] + 1 : 1;
+                            if (seen[dialog] != 3) return;
                             Messages.Add(dialog is Form2 ? ((Form2)dialog).label1.Text : (string)Field(dialog, "msgbox_text"));
                             if (!Answer(dialog)) Click(dialog.Controls.OfType<Button>().OrderBy(b => b.Left).First());
                             return;
@@ -83,12 +93,16 @@ namespace MFGeoViewer.Tests
                 timer.Start();
                 typeof(Program).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { new[] { mode } });
                 timer.Dispose();
+                // A program that ended before its message loop leaves its form undisposed, and with
+                // it the map's mouse wheel filter: the process ends here instead.
+                Control map = (Control)typeof(GeoViewer.GeoViewerControl).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                if (map != null && map.FindForm() != null) map.FindForm().Dispose();
             });
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
-            if (!ui.Join(120000)) throw new TimeoutException("MFGeoViewer did not end");
+            if (!ui.Join(120000)) throw new TimeoutException("MFGeoViewer did not end; dialogs: " + string.Join(" | ", Messages) + "; forms: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + (f.Visible ? "+" : "-"))));
             File.Delete(Path.Combine(ExeDir, "MF.GeoViewer_Pfade.ini"));
-            if (error != null) throw new Exception("job failed", error);
+            if (error != null) throw new Exception("job failed: " + error.Message, error);
         }
 
         /// <summary>Lets the program handle its pending messages and timers for a while.</summary>
@@ -151,9 +165,9 @@ namespace MFGeoViewer.Tests
     public static class Raster
     {
         /// <summary>A width x height raster, coloured in four quadrants (red, green, blue, yellow
-        /// clockwise from top left) with a one-coloured black band at the bottom, whose corners
-        /// lie at ulx, uly and lrx, lry of srs.</summary>
-        public static string Make(string path, string srs, double ulx, double uly, double lrx, double lry, int width = 512, int height = 512)
+        /// clockwise from top left) crossed by lines every 16 pixels, with a one-coloured black
+        /// band at the bottom, whose corners lie at ulx, uly and lrx, lry of srs.</summary>
+        public static string Make(string path, string srs, double ulx, double uly, double lrx, double lry, int width = 512, int height = 512, Color? lines = null)
         {
             using (Bitmap bmp = new Bitmap(width, height, PixelFormat.Format24bppRgb))
             {
@@ -163,14 +177,34 @@ namespace MFGeoViewer.Tests
                     g.FillRectangle(Brushes.Lime, width / 2, 0, width - width / 2, height / 2);
                     g.FillRectangle(Brushes.Yellow, 0, height / 2, width / 2, height - height / 2);
                     g.FillRectangle(Brushes.Blue, width / 2, height / 2, width - width / 2, height - height / 2);
-                    for (int i = 0; i < Math.Max(width, height); i += 16) g.DrawLine(Pens.White, i, 0, i, height);
+                    using (Pen pen = new Pen(lines ?? Color.White, 3))
+                        for (int i = 0; i < Math.Max(width, height); i += 16) g.DrawLine(pen, i, 0, i, height);
                     g.FillRectangle(Brushes.Black, 0, height - 128, width, 128);
                 }
                 bmp.Save(path + ".png", ImageFormat.Png);
             }
             string format = path.EndsWith(".vrt") ? "VRT" : "GTiff";
-            Tool("gdal_translate", "-q -of " + format + " -a_srs \"" + srs + "\" -a_ullr " + string.Join(" ", new[] { ulx, uly, lrx, lry }.Select(v => v.ToString("R", System.Globalization.CultureInfo.InvariantCulture))) + " \"" + path + ".png\" \"" + path + "\"");
+            Tool("gdal_translate", "-q -of " + format + " -a_srs \"" + srs + "\" -a_ullr " + string.Join(" ", new[] { ulx, uly, lrx, lry }.Select(Invariant)) + " \"" + path + ".png\" \"" + path + "\"");
             return path;
+        }
+
+        /// <summary>Longitude and latitude of the point x, y of srs (gdaltransform).</summary>
+        public static double[] ToWgs84(string srs, double x, double y)
+        {
+            return Tool("gdaltransform", "-s_srs \"" + srs + "\" -t_srs EPSG:4326 -output_xy", Invariant(x) + " " + Invariant(y) + "\n")
+                .Split(new[] { ' ', '\n' }, StringSplitOptions.RemoveEmptyEntries).Take(2).Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        }
+
+        /// <summary>The point of srs at longitude, latitude (gdaltransform).</summary>
+        public static double[] FromWgs84(string srs, double lon, double lat)
+        {
+            return Tool("gdaltransform", "-s_srs EPSG:4326 -t_srs \"" + srs + "\" -output_xy", Invariant(lon) + " " + Invariant(lat) + "\n")
+                .Split(new[] { ' ', '\n' }, StringSplitOptions.RemoveEmptyEntries).Take(2).Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        }
+
+        public static string Invariant(double value)
+        {
+            return value.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>Runs a GDAL command line tool and gives what it printed.</summary>

@@ -11,9 +11,9 @@ namespace MFGeoViewer.Tests
         [Fact]
         public void StartShowsTheDemoDialogThenTheMapInAWindowWithTheButtonsBelow()
         {
-            App app = new App(null);
+            App app = new App();
             string map = Raster.Make(Path.Combine(app.Dir, "karte.tif"), "EPSG:25832", 440000, 5520000, 440512, 5519488);
-            File.WriteAllText(app.Ini, App.StandardIni(map).Replace("$DIR", app.Dir));
+            app.WriteIni(App.StandardIni(map));
             app.Run("standalone", form =>
             {
                 Assert.Equal("MF.GeoViewer(Demo)", form.Text);
@@ -28,9 +28,9 @@ namespace MFGeoViewer.Tests
         [Fact]
         public void WithTheLicenceValueAFullScreenMapStartsWithoutDialog()
         {
-            App app = new App(null);
+            App app = new App();
             string map = Raster.Make(Path.Combine(app.Dir, "karte.tif"), "EPSG:25832", 440000, 5520000, 440512, 5519488);
-            File.WriteAllText(app.Ini, App.StandardIni(map, App.NoDialog).Replace("Vollbild=0", "Vollbild=1"));
+            app.WriteIni(App.StandardIni(map, App.NoDialog).Replace("Vollbild=0", "Vollbild=1"));
             app.Run("standalone", form =>
             {
                 Assert.Equal(Screen.PrimaryScreen.Bounds, form.Bounds);
@@ -43,13 +43,13 @@ namespace MFGeoViewer.Tests
         [Fact]
         public void AMissingIniOrMapFileIsReportedAndTheProgramEnds()
         {
-            App noIni = new App(null);
+            App noIni = new App();
             noIni.Run("standalone", form => Assert.Fail("no map without ini"));
             Assert.Equal(new[] { "MF.GeoViewer.ini fehlt, GeoViewer kann nicht gestartet werden!" }, noIni.Messages);
 
-            App noMap = new App(null);
+            App noMap = new App();
             string map = Path.Combine(noMap.Dir, "fehlt.tif");
-            File.WriteAllText(noMap.Ini, App.StandardIni(map, App.NoDialog));
+            noMap.WriteIni(App.StandardIni(map, App.NoDialog));
             noMap.Run("standalone", form => Assert.Fail("no map without its file"));
             Assert.Equal(new[] { "Datei " + map + " nicht vorhanden, GeoViewer kann nicht gestartet werden!" }, noMap.Messages);
         }

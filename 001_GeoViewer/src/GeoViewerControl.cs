@@ -3658,7 +3658,7 @@ namespace GeoViewer
             double[] desY = new double[1];
 
             DotSpatial.Projections.ProjectionInfo p_src = DotSpatial.Projections.KnownCoordinateSystems.Projected.UtmWgs1984.WGS1984UTMZone32N;
-            // Only zones 28 to 33 are mapped; any other zone number uses zone 32N.
+            // Only zones 28 to 35 are mapped; any other zone number uses zone 32N.
             switch (zonenumber)
             {
                 case 28: p_src = DotSpatial.Projections.KnownCoordinateSystems.Projected.UtmWgs1984.WGS1984UTMZone28N; break;
@@ -3667,6 +3667,8 @@ namespace GeoViewer
                 case 31: p_src = DotSpatial.Projections.KnownCoordinateSystems.Projected.UtmWgs1984.WGS1984UTMZone31N; break;
                 case 32: p_src = DotSpatial.Projections.KnownCoordinateSystems.Projected.UtmWgs1984.WGS1984UTMZone32N; break;
                 case 33: p_src = DotSpatial.Projections.KnownCoordinateSystems.Projected.UtmWgs1984.WGS1984UTMZone33N; break;
+                case 34: p_src = DotSpatial.Projections.KnownCoordinateSystems.Projected.UtmWgs1984.WGS1984UTMZone34N; break;
+                case 35: p_src = DotSpatial.Projections.KnownCoordinateSystems.Projected.UtmWgs1984.WGS1984UTMZone35N; break;
             }
             DotSpatial.Projections.ProjectionInfo p_dest = DotSpatial.Projections.KnownCoordinateSystems.Geographic.World.WGS1984;
 
@@ -3690,6 +3692,8 @@ namespace GeoViewer
                 case 31: p_dest = DotSpatial.Projections.KnownCoordinateSystems.Projected.UtmWgs1984.WGS1984UTMZone31N; break;
                 case 32: p_dest = DotSpatial.Projections.KnownCoordinateSystems.Projected.UtmWgs1984.WGS1984UTMZone32N; break;
                 case 33: p_dest = DotSpatial.Projections.KnownCoordinateSystems.Projected.UtmWgs1984.WGS1984UTMZone33N; break;
+                case 34: p_dest = DotSpatial.Projections.KnownCoordinateSystems.Projected.UtmWgs1984.WGS1984UTMZone34N; break;
+                case 35: p_dest = DotSpatial.Projections.KnownCoordinateSystems.Projected.UtmWgs1984.WGS1984UTMZone35N; break;
             }
             DotSpatial.Projections.ProjectionInfo p_src = DotSpatial.Projections.KnownCoordinateSystems.Geographic.World.WGS1984;
 

@@ -37,6 +37,8 @@ namespace DotSpatial.Projections
                 public static readonly ProjectionInfo WGS1984UTMZone31N = new ProjectionInfo(32631);
                 public static readonly ProjectionInfo WGS1984UTMZone32N = new ProjectionInfo(32632);
                 public static readonly ProjectionInfo WGS1984UTMZone33N = new ProjectionInfo(32633);
+                public static readonly ProjectionInfo WGS1984UTMZone34N = new ProjectionInfo(32634);
+                public static readonly ProjectionInfo WGS1984UTMZone35N = new ProjectionInfo(32635);
             }
 
             public static class World
