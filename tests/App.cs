@@ -85,10 +85,13 @@ namespace MFGeoViewer.Tests
                     Form1 form = Application.OpenForms.OfType<Form1>().FirstOrDefault(f => f.Visible && f.Enabled);
                     if (form == null || started) return;
                     started = true;
-                    timer.Stop();
-                    try { job(form); }
-                    catch (Exception ex) { error = ex; }
-                    finally { timer.Start(); if (!form.IsDisposed) form.Close(); }
+                    // The job runs outside this tick, so that the timer answers the dialogs it opens.
+                    form.BeginInvoke(new Action(() =>
+                    {
+                        try { job(form); }
+                        catch (Exception ex) { error = ex; }
+                        finally { if (!form.IsDisposed) form.Close(); }
+                    }));
                 };
                 timer.Start();
                 typeof(Program).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { new[] { mode } });
@@ -105,11 +108,20 @@ namespace MFGeoViewer.Tests
             if (error != null) throw new Exception("job failed: " + error.Message, error);
         }
 
-        /// <summary>Lets the program handle its pending messages and timers for a while.</summary>
-        public static void Pump(int milliseconds)
+        /// <summary>Lets the program handle its messages and timers until done, at most for the time given.</summary>
+        public static void Pump(Func<bool> done, int milliseconds = 20000)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            do { Application.DoEvents(); Thread.Sleep(10); } while (watch.ElapsedMilliseconds < milliseconds);
+            while (!done() && watch.ElapsedMilliseconds < milliseconds) { Application.DoEvents(); Thread.Sleep(10); }
+        }
+
+        /// <summary>Answers a message box with the button of that caption.</summary>
+        public static bool Press(Form dialog, string caption)
+        {
+            Button button = dialog.Controls.OfType<Button>().FirstOrDefault(b => b.Text == caption);
+            if (button == null) return false;
+            Click(button);
+            return true;
         }
 
         public static object Field(object target, string name)

@@ -26,6 +26,8 @@ namespace Sense
             }
         }
 
+        /// <summary>Delivered at once to the WndProc of the window's control; an exception there
+        /// goes to Application.OnThreadException, as with user32.</summary>
         public static IntPtr SendMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam)
         {
             Control control = Control.FromHandle(hWnd);
@@ -33,7 +35,14 @@ namespace Sense
             if (control.InvokeRequired)
                 return (IntPtr)control.Invoke(new Func<IntPtr>(() => SendMessage(hWnd, msg, wParam, lParam)));
             object[] args = { Message.Create(hWnd, (int)msg, wParam, lParam) };
-            typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, args);
+            try
+            {
+                typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                Application.OnThreadException(e.InnerException);
+            }
             return ((Message)args[0]).Result;
         }
 

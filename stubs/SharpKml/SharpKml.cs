@@ -171,10 +171,16 @@ namespace SharpKml.Dom
     {
         protected Feature(string name) : base(name) { }
 
+        /// <summary>The name, the feature's first child.</summary>
         public string Name
         {
             get { return ChildValue("name"); }
-            set { SetChildValue("name", value); }
+            set
+            {
+                SetChildValue("name", value);
+                XElement name = Child("name");
+                if (name != null && name != Xml.Elements().First()) { name.Remove(); Xml.AddFirst(name); }
+            }
         }
 
         public Uri StyleUrl

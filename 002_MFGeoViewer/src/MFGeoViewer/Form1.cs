@@ -1302,6 +1302,8 @@ namespace MFGeoViewer
                     {
                         geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X = xkoord;
                         geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y = ykoord;
+                        geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].XKoord = geoViewerControl1.KoordFromPixX(xkoord, ykoord);
+                        geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].YKoord = geoViewerControl1.KoordFromPixY(xkoord, ykoord);
                         geoViewerControl1.ResetActivePolter();
                         geoViewerControl1.PerformOptimalLayout();
                         return;
@@ -1311,6 +1313,8 @@ namespace MFGeoViewer
                     {
                         geoViewerControl1.posText[geoViewerControl1.iMarkText].X = xkoord;
                         geoViewerControl1.posText[geoViewerControl1.iMarkText].Y = ykoord;
+                        geoViewerControl1.posText[geoViewerControl1.iMarkText].XKoord = geoViewerControl1.KoordFromPixX(xkoord, ykoord);
+                        geoViewerControl1.posText[geoViewerControl1.iMarkText].YKoord = geoViewerControl1.KoordFromPixY(xkoord, ykoord);
                         geoViewerControl1.ResetActivePolter();
                         geoViewerControl1.PerformOptimalLayout();
                         return;
@@ -1872,7 +1876,8 @@ namespace MFGeoViewer
                     // map units. That is added to the point's stored position.
                     geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X = geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X - geoViewerControl1.posCorner[0].X + geoViewerControl1.PixToAbsX((double)(e.X - iMouseDownX), 0);
                     geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y = geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y - geoViewerControl1.posCorner[0].Y + geoViewerControl1.PixToAbsY((double)(e.Y - iMouseDownY), 0);
-      
+                    geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].XKoord = geoViewerControl1.KoordFromPixX(geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X, geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y);
+                    geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].YKoord = geoViewerControl1.KoordFromPixY(geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X, geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y);
 
                     bDragDropSymbol = false;
                     geoViewerControl1.Paint();
