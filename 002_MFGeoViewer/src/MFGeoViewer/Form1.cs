@@ -2561,7 +2561,7 @@ namespace MFGeoViewer
                         kmlFile = KmlFile.Create(kml, false);
                         serializer.Serialize(kml);
 
-                        using (var stream = File.OpenWrite(Program.strKml))
+                        using (var stream = File.Create(Program.strKml))
                         {
                             kmlFile.Save(stream);
                         }
