@@ -64,38 +64,49 @@ namespace MFGeoViewer.Tests
             Exception error = null;
             Thread ui = new Thread(() =>
             {
-                bool started = false;
                 Dictionary<Form, int> seen = new Dictionary<Form, int>();
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
                 timer.Tick += (s, e) =>
                 {
                     foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
                     {
-                        if (dialog.Visible && (dialog is Form2 || dialog.GetType().Name == "MessageBoxForm"))
+                        if (dialog.Visible && (dialog is Form2 || dialog is FormSearch || dialog is ThreadExceptionDialog || dialog.GetType().Name == "MessageBoxForm"))
                         {
                             // A dialog is answered once it has shown for a few ticks, when its own
-                            // message loop surely runs.
-                            seen[dialog] = seen.ContainsKey(dialog) ? seen[dialog] + 1 : 1;
-                            if (seen[dialog] != 3) return;
-                            Messages.Add(dialog is Form2 ? ((Form2)dialog).label1.Text : (string)Field(dialog, "msgbox_text"));
-                            if (!Answer(dialog)) Click(dialog.Controls.OfType<Button>().OrderBy(b => b.Left).First());
+                            // message loop surely runs; each showing counts anew.
+                            if (!seen.ContainsKey(dialog))
+                            {
+                                seen[dialog] = 0;
+                                dialog.VisibleChanged += (a, b) => seen.Remove(dialog);
+                            }
+                            // Mono shows a window while it pumps messages: not yet in its own loop.
+                            if ((int)Field(dialog, "is_changing_visible_state") != 0 || (bool)Field(dialog, "waiting_showwindow")) return;
+                            if (++seen[dialog] != 3) return;
+                            Messages.Add(dialog is Form2 ? ((Form2)dialog).label1.Text : dialog is FormSearch ? dialog.Text
+                                : dialog is ThreadExceptionDialog ? dialog.Controls.OfType<TextBox>().Single().Lines[0] : (string)Field(dialog, "msgbox_text"));
+                            if (!Answer(dialog) && !Press(dialog, "&Ignore")) Click(dialog.Controls.OfType<Button>().OrderBy(b => b.Left).First());
                             return;
                         }
                     }
-                    Form1 form = Application.OpenForms.OfType<Form1>().FirstOrDefault(f => f.Visible && f.Enabled);
-                    if (form == null || started) return;
-                    started = true;
-                    // The job runs outside this tick, so that the timer answers the dialogs it opens.
-                    form.BeginInvoke(new Action(() =>
-                    {
-                        try { job(form); }
-                        catch (Exception ex) { error = ex; }
-                        finally { if (!form.IsDisposed) form.Close(); }
-                    }));
+                };
+                // The job runs from a timer of its own, so that the first one answers the dialogs
+                // it opens, and not while the map paints (the control lets messages through then).
+                System.Windows.Forms.Timer runner = new System.Windows.Forms.Timer { Interval = 50 };
+                runner.Tick += (s, e) =>
+                {
+                    Form1 form = Application.OpenForms.OfType<Form1>().FirstOrDefault(f => f.Visible && f.Enabled && !f.InvokeRequired);
+                    if (form == null || form.geoViewerControl1.label1.Visible) return;
+                    runner.Stop();
+                    try { job(form); }
+                    catch (Exception ex) { error = ex; }
+                    finally { if (!form.IsDisposed) form.Close(); }
                 };
                 timer.Start();
-                typeof(Program).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { new[] { mode } });
+                runner.Start();
+                try { typeof(Program).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { new[] { mode } }); }
+                catch (TargetInvocationException ex) { error = ex.InnerException; }
                 timer.Dispose();
+                runner.Dispose();
                 // A program that ended before its message loop leaves its form undisposed, and with
                 // it the map's mouse wheel filter: the process ends here instead.
                 Control map = (Control)typeof(GeoViewer.GeoViewerControl).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
@@ -103,7 +114,13 @@ namespace MFGeoViewer.Tests
             });
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
-            if (!ui.Join(120000)) throw new TimeoutException("MFGeoViewer did not end; dialogs: " + string.Join(" | ", Messages) + "; forms: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + (f.Visible ? "+" : "-"))));
+            if (!ui.Join(120000))
+            {
+                Control map = (Control)typeof(GeoViewer.GeoViewerControl).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                Form last = map == null ? null : map.FindForm();
+                throw new TimeoutException("MFGeoViewer did not end; dialogs: " + string.Join(" | ", Messages) + "; forms: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + (f.Visible ? "+" : "-")))
+                    + (last == null ? "" : "; last map form visible " + last.Visible + ", enabled " + last.Enabled + ", handle " + last.IsHandleCreated + ", disposed " + last.IsDisposed + ", text " + last.Text));
+            }
             File.Delete(Path.Combine(ExeDir, "MF.GeoViewer_Pfade.ini"));
             if (error != null) throw new Exception("job failed: " + error.Message, error);
         }

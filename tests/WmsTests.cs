@@ -38,6 +38,7 @@ namespace MFGeoViewer.Tests
                     GeoViewerControl map = form.geoViewerControl1;
                     Assert.Equal((8.18 - 8.16) / 2.5e-5, map.posPolter1[0].X, 0.5);
                     Assert.Equal(Color.Teal.ToArgb(), App.MapPixel(form, (int)map.AbsToPixX(map.posPolter1[0].X, 0) + 30, (int)map.AbsToPixY(map.posPolter1[0].Y, 0)).ToArgb(), new ColourComparer());
+                    App.Pump(() => false, 300);
                     int fetched = server.GetMaps.Count();
                     App.Click((Control)App.Field(form, "buttonPlus"));
                     Assert.Equal(fetched + 1, server.GetMaps.Count());

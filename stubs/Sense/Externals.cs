@@ -26,8 +26,7 @@ namespace Sense
             }
         }
 
-        /// <summary>Delivered at once to the WndProc of the window's control; an exception there
-        /// goes to Application.OnThreadException, as with user32.</summary>
+        /// <summary>Delivered at once to the WndProc of the window's control.</summary>
         public static IntPtr SendMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam)
         {
             Control control = Control.FromHandle(hWnd);
@@ -41,7 +40,10 @@ namespace Sense
             }
             catch (TargetInvocationException e)
             {
-                Application.OnThreadException(e.InnerException);
+                // As Windows Forms does for an exception in a message handler: Ignore goes on,
+                // Abort ends the program.
+                using (ThreadExceptionDialog dialog = new ThreadExceptionDialog(e.InnerException))
+                    if (dialog.ShowDialog() == DialogResult.Abort) Application.Exit();
             }
             return ((Message)args[0]).Result;
         }

@@ -89,6 +89,7 @@ namespace MFGeoViewer
         private int iErstinitialisierung = 0;
         private int iTouch = 10;
         private string standort = null;
+        private string strAdressdienst = "https://maps.googleapis.com/maps/api/geocode/xml";
         public string strPrintPfad = "";
         public string strPrintPrefix = "";
         public string strPrintFirstId = "";
@@ -342,6 +343,7 @@ namespace MFGeoViewer
                 else if (iniArgs.GetValue("Matrix", "Touch") != null) iTouch = int.Parse(iniArgs.GetValue("Matrix", "Touch"));
 
                 if (iniArgs.GetValue("Allgemein", "Standort") != null) standort = iniArgs.GetValue("Allgemein", "Standort");
+                if (iniArgs.GetValue("Allgemein", "Adressdienst") != null) strAdressdienst = iniArgs.GetValue("Allgemein", "Adressdienst");
 
                 if (iniArgs.GetValue("Matrix", "Erstinitialisierung") != null) iErstinitialisierung = int.Parse(iniArgs.GetValue("Matrix", "Erstinitialisierung"));
 
@@ -2132,7 +2134,7 @@ namespace MFGeoViewer
                             // else from the GPS fix formatted invariantly as latitude,longitude.
                             if (standort != null && standort != "") lat = "latlng=" + standort + "&";
                             else if (rec_aktiv) lat = string.Format(CultureInfo.InvariantCulture, "latlng={0},{1}&", rec_coordy, rec_coordx);
-                            string requestUri = string.Format("https://maps.googleapis.com/maps/api/geocode/xml?{0}address={1}&sensor=false&key=GOOGLE_API_KEY", lat, Uri.EscapeDataString(q));
+                            string requestUri = string.Format("{0}?{1}address={2}&sensor=false&key=GOOGLE_API_KEY", strAdressdienst, lat, Uri.EscapeDataString(q));
 
                             WebRequest request = WebRequest.Create(requestUri);
                             WebResponse response = request.GetResponse();
