@@ -26,6 +26,8 @@ namespace MFGeoViewer.Tests
         public readonly List<string> Messages = new List<string>();
         /// <summary>Answers an open dialog; the default presses its first button.</summary>
         public Func<Form, bool> Answer = dialog => false;
+        /// <summary>Looks at the program's form every 50 ms, before and while the job runs.</summary>
+        public Action<Form1> Watch = form => { };
 
         public App()
         {
@@ -68,6 +70,7 @@ namespace MFGeoViewer.Tests
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
                 timer.Tick += (s, e) =>
                 {
+                    foreach (Form1 program in Application.OpenForms.OfType<Form1>().Where(f => !f.InvokeRequired && !f.IsDisposed)) Watch(program);
                     foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
                     {
                         if (dialog.Visible && (dialog is Form2 || dialog is FormSearch || dialog is ThreadExceptionDialog || dialog.GetType().Name == "MessageBoxForm"))
@@ -123,6 +126,17 @@ namespace MFGeoViewer.Tests
             }
             File.Delete(Path.Combine(ExeDir, "MF.GeoViewer_Pfade.ini"));
             if (error != null) throw new Exception("job failed: " + error.Message, error);
+        }
+
+        /// <summary>Runs a host of the map control on a thread of its own, as a program's UI thread.</summary>
+        public static void OnUiThread(Action host)
+        {
+            Exception error = null;
+            Thread ui = new Thread(() => { try { host(); } catch (Exception ex) { error = ex; } });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            if (!ui.Join(120000)) throw new TimeoutException("the host did not end");
+            if (error != null) throw new Exception("host failed: " + error.Message, error);
         }
 
         /// <summary>Lets the program handle its messages and timers until done, at most for the time given.</summary>

@@ -83,7 +83,7 @@ namespace MFGeoViewer.Tests
                 {
                     FormSearch search = dialog as FormSearch;
                     if (search == null) return false;
-                    Assert.Equal(0, search.comboBox1.Items.Count);
+                    Assert.Empty(search.comboBox1.Items);
                     Assert.False(search.button1.Enabled);
                     search.tbStrasse.Text = ++shown == 1 ? "Nirgendwo" : "";
                     App.Click(shown < 3 ? search.button3 : (Button)search.CancelButton);

@@ -582,10 +582,14 @@ namespace MFGeoViewer
                         int x = files.Length;
                         strMapName = new string[x];
                         strMapPath = new string[x];
+                        // Every .tif takes the transparent colour of the entry it comes from.
+                        Color colFirst = colMapTransparentColor[0];
+                        colMapTransparentColor = new Color[x];
                         for (int y = 0; y < x; y++)
                         {
                             strMapName[y] = files[y].Name.Replace(".tif", "").Replace(".TIF", "").Replace(".Tif", "");
                             strMapPath[y] = files[y].FullName;
+                            colMapTransparentColor[y] = colFirst;
                         }
                     }
                 }
