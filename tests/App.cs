@@ -97,7 +97,10 @@ namespace MFGeoViewer.Tests
                 System.Windows.Forms.Timer runner = new System.Windows.Forms.Timer { Interval = 50 };
                 runner.Tick += (s, e) =>
                 {
-                    Form1 form = Application.OpenForms.OfType<Form1>().FirstOrDefault(f => f.Visible && f.Enabled && !f.InvokeRequired);
+                    // In the integration modes the program hides itself at the start and waits for its host.
+                    bool integration = mode == "RLP" || mode == "Hessen" || mode == "MFNG";
+                    Form1 form = Application.OpenForms.OfType<Form1>().FirstOrDefault(f => !f.InvokeRequired
+                        && (integration ? !f.Visible && !((System.Windows.Forms.Timer)Field(f, "timer1")).Enabled : f.Visible && f.Enabled));
                     if (form == null || form.geoViewerControl1.label1.Visible) return;
                     runner.Stop();
                     try { job(form); }

@@ -945,7 +945,9 @@ namespace MFGeoViewer
                     geoViewerControl1.bPaintOnInit = false;
                     geoViewerControl1.bPaint = false;
                     timer1.Interval = 100;
-                    timer1.Enabled = true;
+                    // Armed when the form first shows: the map's first paint lets timer ticks
+                    // through, and a tick before the form shows would leave it showing.
+                    Shown += delegate { timer1.Enabled = true; };
                 }
                 if (Program.strParameter == "wfp")
                 {
@@ -1731,8 +1733,8 @@ namespace MFGeoViewer
         }
 
         /// <summary>
-        /// One-shot timer armed at startup in integration modes. It hides the form about 100 ms
-        /// after startup and stops painting.
+        /// One-shot timer armed when the form first shows in integration modes. It hides the form
+        /// about 100 ms later and stops painting.
         /// </summary>
         private void timer1_Tick(object sender, EventArgs e)
         {
