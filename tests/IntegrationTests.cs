@@ -103,15 +103,20 @@ namespace MFGeoViewer.Tests
         }
 
         [Fact]
-        public void MfngKeepsTheEarlierMarkers()
+        public void MfngKeepsTheEarlierMarkersAndPaintsThePointOfAPositionMessage()
         {
             App app = Start(Markers);
             app.Run("MFNG", form =>
             {
+                GeoViewerControl map = form.geoViewerControl1;
                 Host host = new Host();
                 host.Send(Host.GisAllPositions, host.Handle);
                 host.Send(Host.GisAllPositions, host.Handle);
-                Assert.Equal(4, form.geoViewerControl1.posPolter1.Length);
+                Assert.Equal(4, map.posPolter1.Length);
+
+                File.WriteAllText(app.PositionXml, "<GeoViewer>" + PositionsTests.Entry("Position0", "P", 440256, 5519744, "Neu") + "</GeoViewer>");
+                host.Send(Host.GisPosition, host.Handle);
+                Assert.Equal(form.symbolPos0.Color.ToArgb(), App.MapPixel(form, (int)map.AbsToPixX(256, 0), (int)map.AbsToPixY(256, 0)).ToArgb());
             });
         }
 

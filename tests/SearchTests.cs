@@ -73,7 +73,7 @@ namespace MFGeoViewer.Tests
         }
 
         [Fact]
-        public void APlaceNotFoundIsReportedAndTheSearchStartsOverAndAnEmptyFieldAsksForAnEmptyAddress()
+        public void APlaceNotFoundIsReportedTheSearchStartsOverAnEmptyFieldAsksForAnEmptyAddressAndEverySearchIsSent()
         {
             using (GeocodingServer service = new GeocodingServer())
             {
@@ -85,13 +85,14 @@ namespace MFGeoViewer.Tests
                     if (search == null) return false;
                     Assert.Empty(search.comboBox1.Items);
                     Assert.False(search.button1.Enabled);
-                    search.tbStrasse.Text = ++shown == 1 ? "Nirgendwo" : "";
-                    App.Click(shown < 3 ? search.button3 : (Button)search.CancelButton);
+                    search.tbStrasse.Text = new[] { "Nirgendwo", "", "Irgendwo", "" }[shown++];
+                    App.Click(shown < 4 ? search.button3 : (Button)search.CancelButton);
                     return true;
                 };
                 app.Run("wfp", form => App.Click((Control)App.Field(form, "buttonSearch")));
-                Assert.Equal(new[] { "Adresssuche", "'Nirgendwo' wurde nicht gefunden!", "Adresssuche", "'' wurde nicht gefunden!", "Adresssuche" }, app.Messages);
+                Assert.Equal(new[] { "Adresssuche", "'Nirgendwo' wurde nicht gefunden!", "Adresssuche", "'' wurde nicht gefunden!", "Adresssuche", "'Irgendwo' wurde nicht gefunden!", "Adresssuche" }, app.Messages);
                 Assert.EndsWith("?address=&sensor=false&key=GOOGLE_API_KEY", service.Queries[1]);
+                Assert.Equal(3, service.Queries.Count);
             }
         }
 

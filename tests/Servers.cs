@@ -47,6 +47,7 @@ namespace MFGeoViewer.Tests
                     if (context.User != null) Users.Add(((HttpListenerBasicIdentity)context.User.Identity).Name + ":" + ((HttpListenerBasicIdentity)context.User.Identity).Password);
                 }
                 byte[] body = Answer(query);
+                context.Response.ContentLength64 = body.Length;
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
             }

@@ -41,7 +41,7 @@ namespace MFGeoViewer.Tests
         }
 
         [Fact]
-        public void AMissingIniOrMapFileIsReportedAndTheProgramEnds()
+        public void AMissingIniMapFileOrMapsSectionIsReportedAndTheProgramEnds()
         {
             App noIni = new App();
             noIni.Run("standalone", form => Assert.Fail("no map without ini"));
@@ -52,6 +52,11 @@ namespace MFGeoViewer.Tests
             noMap.WriteIni(App.StandardIni(map, App.NoDialog));
             noMap.Run("standalone", form => Assert.Fail("no map without its file"));
             Assert.Equal(new[] { "Datei " + map + " nicht vorhanden, GeoViewer kann nicht gestartet werden!" }, noMap.Messages);
+
+            App noMaps = new App();
+            noMaps.WriteIni(App.StandardIni(map, App.NoDialog).Replace("[Maps]\nKarte=" + map + "\n", ""));
+            noMaps.Run("standalone", form => Assert.Fail("no map without [Maps]"));
+            Assert.Equal(new[] { "GeoViewer kann nicht gestartet werden, da keine Karte konfiguriert ist!" }, noMaps.Messages);
         }
     }
 }

@@ -162,6 +162,19 @@ namespace MFGeoViewer.Tests
                 App.Key(form.textBox1, Keys.Escape);
                 Assert.False(form.textBox1.Visible);
                 Assert.Equal(count, map.posPolter1.Length);
+
+                // With nothing selected an empty text adds and deletes nothing, though a label was
+                // selected and moved before.
+                Point text = Middle(map.posText[0].rect);
+                App.Tap(form, text.X, text.Y);
+                App.Tap(form, 250, 350);
+                App.Click((Control)App.Field(form, "buttonReturn"));
+                App.Click(info);
+                App.Tap(form, 350, 250);
+                form.textBox1.Text = "";
+                App.Key(form.textBox1, Keys.Return);
+                Assert.Equal(count, map.posPolter1.Length);
+                Assert.Contains("PositionText:T", Kinds(app));
             });
         }
 

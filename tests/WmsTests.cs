@@ -52,6 +52,23 @@ namespace MFGeoViewer.Tests
         }
 
         [Fact]
+        public void WithoutMcAViewReachingFarPastTheLayersNorthWestEdgeIsFetchedToo()
+        {
+            using (WmsServer server = new WmsServer(8.16, 49.81, 8.20, 49.83))
+            {
+                App app = Start(server, "Karte");
+                File.WriteAllText(app.PositionXml, File.ReadAllText(app.PositionXml).Replace("8.18", "8.161").Replace("49.82", "49.829"));
+                app.Run("standalone", form =>
+                {
+                    GeoViewerControl map = form.geoViewerControl1;
+                    Assert.True(map.posCorner[0].X < -128 && map.posCorner[0].Y < -128);
+                    Assert.NotEmpty(server.GetMaps);
+                    Assert.Equal(Color.Teal.ToArgb(), App.MapPixel(form, (int)map.AbsToPixX(map.posPolter1[0].X, 0) + 30, (int)map.AbsToPixY(map.posPolter1[0].Y, 0)).ToArgb(), new ColourComparer());
+                });
+            }
+        }
+
+        [Fact]
         public void WithMcTilesAreKeptAndReusedAndTheCredentialsGoWithEveryRequest()
         {
             using (WmsServer server = new WmsServer(8.16, 49.81, 8.20, 49.83, login: true))

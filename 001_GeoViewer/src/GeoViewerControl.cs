@@ -974,7 +974,8 @@ namespace GeoViewer
                 // iMatrixX equals the tile width in source pixels. The int cast truncates toward
                 // zero, so a corner between -1 and -511 still gives tile 0, drawn at a positive
                 // offset with white space to its left. Below -512 the index goes negative; those
-                // tiles are skipped at the >= 0 test but still advance posX.
+                // tiles are skipped at the >= 0 test but still advance posX. Without the tile
+                // cache the one image of the view is drawn whatever the index.
                 int lImageX = (int)((posCenter[iZoomMap].X - dPixelsX[iZoomMap] / 2) / (iMapWidthPx[iZoomMap] / iMatrixX[iZoomMap]));
                 int lImageY = (int)((posCenter[iZoomMap].Y - dPixelsY[iZoomMap] / 2) / (iMapHeightPx[iZoomMap] / iMatrixY[iZoomMap]));
 
@@ -1034,7 +1035,7 @@ namespace GeoViewer
 
                         rectDest = new Rectangle(posX, posY, (int)(iMapWidthPx[iZoomMap] / iMatrixX[iZoomMap] * iWholeWidth / dPixelsX[iZoomMap]), (int)(iMapHeightPx[iZoomMap] / iMatrixY[iZoomMap] * iWholeHeight / dPixelsY[iZoomMap]));
 
-                        if (lImageX >= 0 && lImageY >= 0)
+                        if (!wmsUseMapCache[iZoomMap] || lImageX >= 0 && lImageY >= 0)
                         {
                             string strPath = "";
                             bool DeleteDest;

@@ -387,7 +387,7 @@ namespace MFGeoViewer
                     lDefScale = lScale;
                 }
 
-                Dictionary<string, string> dict = iniArgs.GetSection("Maps");
+                Dictionary<string, string> dict = iniArgs.GetSection("Maps") ?? new Dictionary<string, string>();
                 j = 0;
                 // Keys starting with ';' are commented-out entries and are left out of the map
                 // count.
@@ -2040,7 +2040,7 @@ namespace MFGeoViewer
         }
 
         /// <summary>
-        /// Empty input deletes the element with the current strId. Otherwise an existing text or
+        /// Empty input deletes the selected element and adds nothing. Otherwise an existing text or
         /// point gets the new text, or a new GUID element is created: an information point with
         /// category 1, or a free label.
         /// </summary>
@@ -2053,7 +2053,7 @@ namespace MFGeoViewer
                 id = strId;
                 if (textBox1.Text == "")
                 {
-                    geoViewerControl1.PerformClearElement(id);
+                    if (geoViewerControl1.bActiveText || geoViewerControl1.bActivePolter) geoViewerControl1.PerformClearElement(id);
                 }
                 else if (geoViewerControl1.bActiveText)
                 {
@@ -2143,9 +2143,8 @@ namespace MFGeoViewer
                             string requestUri = string.Format("{0}?{1}address={2}&sensor=false&key=GOOGLE_API_KEY", strAdressdienst, lat, Uri.EscapeDataString(q));
 
                             WebRequest request = WebRequest.Create(requestUri);
-                            WebResponse response = request.GetResponse();
                             XmlDocument doc = new XmlDocument();
-                            doc.Load(response.GetResponseStream());
+                            using (WebResponse response = request.GetResponse()) doc.Load(response.GetResponseStream());
 
                             nodes = doc.SelectSingleNode("GeocodeResponse").SelectNodes("result");
                             if (nodes == null || nodes.Count == 0)

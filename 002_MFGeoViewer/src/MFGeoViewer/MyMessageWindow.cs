@@ -461,7 +461,7 @@ namespace MFGeoViewer
                 {
                     form1.geoViewerControl1.bShowPolter = false;
                 }
-                if (Program.strParameter == "RLP" || Program.strParameter == "Hessen")
+                if (Program.strParameter == "RLP" || Program.strParameter == "Hessen" || Program.strParameter == "MFNG")
                 {
                     form1.geoViewerControl1.bPaint = true;
                     if (m.Msg == Program._msgAllPositions)
