@@ -77,7 +77,10 @@ namespace MFGeoViewer.Tests
                 App.Call(Panel(viewer), "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, label.Right - 3, label.Y + 2, 0));
                 App.Call(Panel(viewer), "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, label.Right - 3, label.Y + 2, 0));
                 Wheel(viewer, 120);
+                Control scale = (Control)App.Field(viewer, "panel2");
+                Assert.True(scale.Visible && scale.Width > 0, scale.Bounds.ToString());
             });
+            Assert.True(Directory.Exists(Path.Combine(app.Dir, "0256x0256", "karte")));
             Assert.Contains("<Point><ID>P1</ID><Longitude>" + Raster.ToWgs84("EPSG:25832", 440256, 5519744)[0].ToString("R", System.Globalization.CultureInfo.InvariantCulture).Substring(0, 8), printed);
             Assert.Contains("<Label><ID>L1</ID>", printed);
             Assert.Contains("MarkerClick: ID=P1 Longitude=8.1", printed);

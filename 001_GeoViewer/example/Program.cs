@@ -63,7 +63,9 @@ namespace GeoViewerExample
             else
                 maps = new[] { new Map { Name = Path.GetFileNameWithoutExtension(map), Path = map, UseMapCache = true } };
 
-            MapCache cache = new MapCache { Directory = Path.Combine(Path.GetTempPath(), "GeoViewerExample", "%M%"), MatrixPixelX = 256, MatrixPixelY = 256 };
+            // As the program does, the scale bar is asked for before the map is added.
+            viewer.ShowScale(true);
+            MapCache cache = new MapCache { Directory = Path.Combine(folder, "%M%"), MatrixPixelX = 256, MatrixPixelY = 256 };
             string error = viewer.AddMap(cache, maps);
             if (error != null)
             {
@@ -74,7 +76,6 @@ namespace GeoViewerExample
             viewer.bPaint = true;
             Font font = new Font("Tahoma", 10, FontStyle.Bold);
             viewer.ActivePoint(new Symbol { Color = Color.Red, Size = 16 }, font);
-            viewer.ShowScale(true);
 
             bool first = true;
             viewer.BitmapCreated += (s, e) =>

@@ -1,7 +1,8 @@
 // Stand-in for the host program of the integration modes RLP, Hessen and MFNG (its window is the
-// viewer's Program.ptrHolzeinnahme). It plays the host's part and no more: it starts MFGeoViewer
-// in its own process, finds the viewer's message window by its title, sends it the registered
-// messages and prints each WM_GIS_POSITION or WM_GIS_CANCEL it gets back, with position.xml then.
+// viewer's Program.ptrHolzeinnahme). It plays the host's part and no more: it runs MFGeoViewer's
+// Main in its own process on a thread of its own, finds the viewer's message window by its title,
+// sends it the registered messages and prints each WM_GIS_POSITION or WM_GIS_CANCEL it gets back,
+// with position.xml then. After close the viewer is gone and nothing more is sent.
 //
 //   Holzeinnahme.exe RLP|Hessen|MFNG
 //
@@ -42,12 +43,15 @@ namespace Holzeinnahme
             base.WndProc(ref m);
         }
 
+        /// <summary>The viewer's thread, when the host started it.</summary>
+        private static Thread viewerThread;
+
         /// <summary>Sends the newest message window of the viewer a message; none is sent before
-        /// it exists.</summary>
+        /// it exists or after the viewer's thread has ended.</summary>
         public bool Send(uint message, IntPtr wParam)
         {
             Form viewer = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Text == "CALRIRO.GeoViewer.MessageWindow");
-            if (viewer == null) return false;
+            if (viewer == null || viewerThread != null && !viewerThread.IsAlive) return false;
             Externals.SendMessage(viewer.Handle, message, wParam, IntPtr.Zero);
             return true;
         }
@@ -56,15 +60,17 @@ namespace Holzeinnahme
         static void Main(string[] args)
         {
             Type program = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MFGeoViewer.exe")).GetType("MFGeoViewer.Program");
-            Thread viewer = new Thread(() =>
+            // The host's window is made before the viewer's thread starts: libgdiplus and pango
+            // are not safe for two windows set up at once.
+            Host host = new Host();
+            viewerThread = new Thread(() =>
             {
                 program.GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { args });
                 Console.WriteLine("MFGeoViewer ended");
             });
-            viewer.SetApartmentState(ApartmentState.STA);
-            viewer.Start();
+            viewerThread.SetApartmentState(ApartmentState.STA);
+            viewerThread.Start();
 
-            Host host = new Host();
             host.Answered = answer =>
             {
                 Console.WriteLine(answer);
@@ -87,8 +93,8 @@ namespace Holzeinnahme
                             case "noposition": sent = host.Send(GisNoPosition, host.Handle); break;
                             case "all": sent = host.Send(GisAllPositions, host.Handle); break;
                             case "window": sent = host.Send(GisWindow, (IntPtr)(int.Parse(words[1]) * 10000 + int.Parse(words[2]))); break;
-                            case "close": sent = host.Send(GisClose, host.Handle); break;
-                            case "quit": Application.Exit(); break;
+                            case "close": sent = host.Send(GisClose, host.Handle); if (sent) viewerThread.Join(); break;
+                            case "quit": Environment.Exit(0); break;
                             default: Console.WriteLine("? position, noposition, all, window LEFT TOP, close, quit"); break;
                         }
                         if (!sent) Console.WriteLine("MFGeoViewer is not there");

@@ -80,12 +80,13 @@ namespace PrintCENET
             graphics = XGraphics.FromPdfPage(page);
         }
 
-        /// <summary>Draws the bitmap into the rectangle, stretched to it or with its aspect kept.</summary>
-        public void DrawBitmap(Bitmap bitmap, double x, double y, double width, double height, bool stretch)
+        /// <summary>Draws the bitmap into the rectangle: with keepAspect as large as fits into it
+        /// without distorting it, else stretched to it.</summary>
+        public void DrawBitmap(Bitmap bitmap, double x, double y, double width, double height, bool keepAspect)
         {
             double k = PointsPerUnit;
             x *= k; y *= k; width *= k; height *= k;
-            if (!stretch)
+            if (keepAspect)
             {
                 double scale = Math.Min(width / bitmap.Width, height / bitmap.Height);
                 width = bitmap.Width * scale;
