@@ -29,10 +29,13 @@ namespace MFGeoViewer.Tests
             string map = PositionsTests.UtmMap(app);
             app.WriteIni(App.StandardIni(map, App.NoDialog).Replace("[Matrix]\n", "[Matrix]\nErstinitialisierung=1\n"));
             List<string> shown = new List<string>();
-            app.Watch = form => { if (form.textBox1.Visible) shown.Add(form.textBox1.Text); };
+            bool painted = false;
+            app.Watch = form => { if (form.textBox1.Visible) { shown.Add(form.textBox1.Text); painted |= form.geoViewerControl1.bPaint; } };
             int red = Color.Red.ToArgb();
             app.Run("standalone", form => Assert.Equal(red, Drawn(form)));
             Assert.Contains("Erstinitialisierung läuft... ", shown);
+            // The map is not painted while its tiles are written.
+            Assert.False(painted);
             Assert.Contains("Erstinitialisierung=2", File.ReadAllLines(app.Ini));
             Assert.False(File.Exists(Path.Combine(app.Dir, "status.txt")));
             // The bottom row of tiles is all black: one colour, not written.

@@ -13,11 +13,14 @@ namespace MFGeoViewer.Tests
 {
     /// <summary>
     /// A web server of the test's own on 127.0.0.1, answering each query with Answer. It keeps the
-    /// queries it was sent and the users of basic authentication.
+    /// queries it was sent and the users of basic authentication. The challenge of basic
+    /// authentication is sent here: Mono's HttpListener, when it sends it itself
+    /// (AuthenticationSchemes.Basic), now and then leaves the request after it unanswered.
     /// </summary>
     public abstract class LocalServer : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
+        private readonly bool login;
         public readonly List<string> Queries = new List<string>();
         public readonly List<string> Users = new List<string>();
 
@@ -25,7 +28,7 @@ namespace MFGeoViewer.Tests
         {
             Port = 20000 + new Random().Next(20000);
             listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
-            if (login) listener.AuthenticationSchemes = AuthenticationSchemes.Basic;
+            this.login = login;
             listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }
@@ -40,11 +43,20 @@ namespace MFGeoViewer.Tests
             {
                 HttpListenerContext context;
                 try { context = listener.GetContext(); } catch { return; }
+                string authorization = context.Request.Headers["Authorization"];
+                if (login && authorization == null)
+                {
+                    context.Response.StatusCode = 401;
+                    context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"wms\"");
+                    context.Response.ContentLength64 = 0;
+                    context.Response.Close();
+                    continue;
+                }
                 string query = context.Request.Url.Query;
                 lock (Queries)
                 {
                     Queries.Add(query);
-                    if (context.User != null) Users.Add(((HttpListenerBasicIdentity)context.User.Identity).Name + ":" + ((HttpListenerBasicIdentity)context.User.Identity).Password);
+                    if (authorization != null) Users.Add(Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Substring("Basic ".Length))));
                 }
                 byte[] body = Answer(query);
                 context.Response.ContentLength64 = body.Length;

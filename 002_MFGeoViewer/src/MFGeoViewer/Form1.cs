@@ -1124,7 +1124,7 @@ namespace MFGeoViewer
                         }
                     }
                 }
-                else
+                else if (iErstinitialisierung != 1)
                 {
                     geoViewerControl1.bPaint = true;
                     geoViewerControl1.Paint();
