@@ -101,6 +101,30 @@ namespace MFGeoViewer.Tests
             }
         }
 
+        [Fact]
+        public void InZoomMapModeTheMapOfTheStepIsDrawnAndWithoutTheCacheAtItsPlace()
+        {
+            App app = new App();
+            string map = PositionsTests.UtmMap(app);
+            App.OnUiThread(() =>
+            {
+                GeoViewerControl viewer = new GeoViewerControl { bZoomMaps = true, strForstamt = "Nord", lStufen = new double[] { 2500, 5000 }, lScale = 2500 };
+                viewer.SetMaxSize(800, 600);
+                Map[] maps = new[] { "Grob", "%Forstamt%" }.Select(name => new Map { Name = name, Path = map, UseMapCache = name == "Grob", ZoomVon = Zoom.M10K / 10, ZoomBis = Zoom.M100K }).ToArray();
+                Assert.Null(viewer.AddMap(new MapCache { Directory = Path.Combine(app.Dir, "%M%"), MatrixPixelX = 256, MatrixPixelY = 256 }, maps));
+                // Both maps cover every step, so the last one's name, with its placeholder replaced, counts.
+                Assert.Equal(1, viewer.iZoomMapStart);
+                Assert.Equal(2, viewer.iZoomMapEnd);
+                viewer.bPaint = true;
+                viewer.Paint();
+                // The red top left and the blue bottom right quadrant of the raster, drawn at their places.
+                Bitmap drawn = (Bitmap)Panel(viewer).BackgroundImage;
+                Assert.Equal(Color.Red.ToArgb(), drawn.GetPixel((int)viewer.AbsToPixX(120, 1), (int)viewer.AbsToPixY(120, 1)).ToArgb());
+                Assert.Equal(Color.Blue.ToArgb(), drawn.GetPixel((int)viewer.AbsToPixX(390, 1), (int)viewer.AbsToPixY(330, 1)).ToArgb());
+                viewer.Dispose();
+            });
+        }
+
         /// <summary>A tile package with two levels of detail (2 m and 1 m) of 256-pixel tiles over
         /// 512 m from 440000, 5520000, each level's tiles of one colour.</summary>
         private static string Tpk(string dir, Color coarse, Color fine)

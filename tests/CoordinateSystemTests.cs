@@ -65,11 +65,13 @@ namespace MFGeoViewer.Tests
             string lower = Around(app.Dir, "unten.tif", "EPSG:25832", "EPSG:25832", 1, lines: Color.Black);
             double[] shifted = Raster.ToWgs84("EPSG:25832", Raster.FromWgs84("EPSG:25832", Lon, Lat)[0] + 100, Raster.FromWgs84("EPSG:25832", Lon, Lat)[1] + 100);
             string upper = Around(app.Dir, "oben.vrt", DhdnPrj(app.Dir, 3), "EPSG:31467", 1, shifted[0], shifted[1]);
-            app.WriteIni(App.StandardIni(lower, App.NoDialog).Replace("Standard=5000", "Standard=2500").Replace("Karte=" + lower, "Unten=" + lower + "\nOben:WHITE=" + upper));
+            app.WriteIni(App.StandardIni(lower, App.NoDialog).Replace("Standard=5000", "Standard=2500").Replace("Karte=" + lower, "Unten=" + lower + "\nZoom_2500:Oben:WHITE=" + upper));
             File.WriteAllText(app.PositionXml, "<GeoViewer><Position1><ID>A</ID><Longitude>" + Lon + "</Longitude><Latitude>" + Lat + "</Latitude><Text>A</Text></Position1></GeoViewer>");
             app.Run("standalone", form =>
             {
                 GeoViewerControl map = form.geoViewerControl1;
+                // A zoom entry names its map for its steps without the transparent colour.
+                Assert.Equal(new[] { "Oben", "Unten", "Unten", "Unten" }, form.strZoomMaps);
                 System.Func<double, double, Point> onScreen = (x, y) => new Point((int)((x - map.posCorner[1].X) * map.Width / map.dPixelsX[1]), (int)((y - map.posCorner[1].Y) * map.Height / map.dPixelsY[1]));
                 // The upper map's middle lies 100 m east and north of the lower map's.
                 Point middle = onScreen(250, 250);

@@ -122,15 +122,16 @@ namespace MFGeoViewer.Tests
             Assert.Equal(ring[0], ring[3]);
             Assert.Equal(2, placemarks[4].Element(Kml + "LineString").Element(Kml + "coordinates").Value.Split(' ').Length);
 
-            // The information point's icon lies at a web address, which these machines don't reach.
+            // The information point's icon lies at a web address, which these machines don't reach:
+            // the point shows as a label.
             app.Run("standalone", form =>
             {
                 GeoViewerControl map = form.geoViewerControl1;
-                Assert.Equal(new[] { "A Alt", "Schild" }, map.posText.Select(t => t.text).OrderBy(t => t));
+                Assert.Equal(new[] { "A Alt", "Schild", "Z Info" }, map.posText.Select(t => t.text).OrderBy(t => t));
                 Assert.Equal(4, map.posPolter1.Count(p => p.category == 1000));
                 Assert.Equal(2, map.posPolter1.Count(p => p.category == 1001));
             });
-            Assert.StartsWith("System.Net.WebException", app.Messages.Single());
+            Assert.Empty(app.Messages);
         }
     }
 }

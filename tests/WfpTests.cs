@@ -55,7 +55,7 @@ namespace MFGeoViewer.Tests
         [Fact]
         public void ALabelTapSelectsATapMovesBackRestoresDragsMoveAndReturnSaves()
         {
-            App app = Start();
+            App app = Start("Position0-Farbe=BLUE\nPosition1-Farbe=MAGENTA\n");
             double[] dragged = null;
             app.Run("wfp", form =>
             {
@@ -64,6 +64,8 @@ namespace MFGeoViewer.Tests
                 App.Tap(form, label.X, label.Y);
                 Assert.True(map.bActivePolter);
                 Assert.Equal(Color.Orange.ToArgb(), App.MapPixel(form, map.posPolter1[0].rect.Right - 1, map.posPolter1[0].rect.Top + 1).ToArgb());
+                // The selected marker keeps its own symbol.
+                Assert.Equal(Color.Magenta.ToArgb(), App.MapPixel(form, (int)map.AbsToPixX(150, 0), (int)map.AbsToPixY(150, 0)).ToArgb());
 
                 App.Tap(form, 400, 300);
                 Assert.Equal(map.PixToAbsX(400, 0), map.posPolter1[0].X, 0.01);

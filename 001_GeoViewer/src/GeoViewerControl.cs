@@ -240,16 +240,14 @@ namespace GeoViewer
             strZoomMaps = new string[lStufen.Length];
             colMapTransparentColor = new Color[lnumMaps];
 
-            // A step covered by several maps gets the name of the last of those maps.
+            // A step covered by several maps gets the name of the last of those maps, with
+            // "%Forstamt%" replaced, as the map names are outside mode 1 and the .tif names in it.
             for (int iSeg = 0; iSeg < maps.Length; iSeg++)
             {
                 // Zoomstufen
                 for (int iZoom = 0; iZoom < lStufen.Length; iZoom++)
                     if (lStufen[iZoom] >= maps[iSeg].ZoomVon && lStufen[iZoom] <= maps[iSeg].ZoomBis)
-						if (iErstinitialisierung == 1)
-                            strZoomMaps[iZoom] = maps[iSeg].Name.Replace("%Forstamt%", strForstamt);
-                        else
-                            strZoomMaps[iZoom] = maps[iSeg].Name;
+                        strZoomMaps[iZoom] = maps[iSeg].Name.Replace("%Forstamt%", strForstamt);
 
                 // TransparentColor
                 colMapTransparentColor[iSeg] = maps[iSeg].TransparentColor;
@@ -1213,8 +1211,8 @@ namespace GeoViewer
                                             Extent extGeoNeu = new Extent();
                                             extGeoNeu.MinX = dUtmX[iZoomMap] + posCorner[iZoomMap].X * dPixelWidth[iZoomMap];
                                             extGeoNeu.MaxX = extGeoNeu.MinX + dPixelsX[iZoomMap] * dPixelWidth[iZoomMap];
-                                            extGeoNeu.MinY = dUtmY[iZoomMap] - posCorner[iZoomMap].Y * dPixelHeight[iZoomMap];
-                                            extGeoNeu.MaxY = extGeoNeu.MinY + dPixelsY[iZoomMap] * dPixelHeight[iZoomMap];
+                                            extGeoNeu.MaxY = dUtmY[iZoomMap] - posCorner[iZoomMap].Y * dPixelHeight[iZoomMap];
+                                            extGeoNeu.MinY = extGeoNeu.MaxY - dPixelsY[iZoomMap] * dPixelHeight[iZoomMap];
                                             imgFresh = raster[iZoomMap].GetBitmap(extGeoNeu, new Rectangle(0, 0, iWholeWidth, iWholeHeight));
                                         }
                                         else
@@ -1256,7 +1254,8 @@ namespace GeoViewer
                                         if (!bUniColor)
                                             imgFresh.Save(strPath, ImageFormat.Tiff);
                                         else
-                                            File.Create(strPath);
+                                            File.Create(strPath).Close();
+                                        imgFresh.Dispose();
                                     }
                                 }
                                 catch (Exception e)
@@ -1715,32 +1714,32 @@ namespace GeoViewer
                     X -= posPolter1[iMarkPolter].symbol.Size / 2;
                     Y -= posPolter1[iMarkPolter].symbol.Size / 2;
 
-                    Color KoordFarbe = posPolter[iZoomMap].symbol.Color;
+                    Color KoordFarbe = posPolter1[iMarkPolter].symbol.Color;
 
-                    if (posPolter[iZoomMap].symbol.Form == SymbolForm.Bitmap)
+                    if (posPolter1[iMarkPolter].symbol.Form == SymbolForm.Bitmap)
                     {
                         Rectangle destRect = new Rectangle(X, Y, posPolter1[iMarkPolter].symbol.Size, posPolter1[iMarkPolter].symbol.Size);
                         Rectangle srcRect = new Rectangle(0, 0, posPolter1[iMarkPolter].symbol.Bitmap.Width, posPolter1[iMarkPolter].symbol.Bitmap.Height);
                         g.DrawImage(posPolter1[iMarkPolter].symbol.Bitmap, destRect, srcRect, GraphicsUnit.Pixel);
                     }
-                    else if (posPolter[iZoomMap].symbol.Form == SymbolForm.Dreieck)
+                    else if (posPolter1[iMarkPolter].symbol.Form == SymbolForm.Dreieck)
                     {
                         Point[] p = new Point[3];
-                        p[0] = new Point(X + posPolter[iZoomMap].symbol.Size / 2, Y);
-                        p[1] = new Point(X, Y + posPolter[iZoomMap].symbol.Size);
-                        p[2] = new Point(X + posPolter[iZoomMap].symbol.Size, Y + posPolter[iZoomMap].symbol.Size);
+                        p[0] = new Point(X + posPolter1[iMarkPolter].symbol.Size / 2, Y);
+                        p[1] = new Point(X, Y + posPolter1[iMarkPolter].symbol.Size);
+                        p[2] = new Point(X + posPolter1[iMarkPolter].symbol.Size, Y + posPolter1[iMarkPolter].symbol.Size);
                         g.FillPolygon(new SolidBrush(KoordFarbe), p);
                         g.DrawPolygon(new Pen(Color.Black, 2), p);
                     }
-                    else if (posPolter[iZoomMap].symbol.Form == SymbolForm.Quadrat)
+                    else if (posPolter1[iMarkPolter].symbol.Form == SymbolForm.Quadrat)
                     {
-                        g.FillRectangle(new SolidBrush(KoordFarbe), X + 1, Y + 1, posPolter[iZoomMap].symbol.Size - 2, posPolter[iZoomMap].symbol.Size - 2);
-                        g.DrawRectangle(new Pen(Color.Black, 2), X, Y, posPolter[iZoomMap].symbol.Size, posPolter[iZoomMap].symbol.Size);
+                        g.FillRectangle(new SolidBrush(KoordFarbe), X + 1, Y + 1, posPolter1[iMarkPolter].symbol.Size - 2, posPolter1[iMarkPolter].symbol.Size - 2);
+                        g.DrawRectangle(new Pen(Color.Black, 2), X, Y, posPolter1[iMarkPolter].symbol.Size, posPolter1[iMarkPolter].symbol.Size);
                     }
                     else
                     {
-                        g.FillEllipse(new SolidBrush(KoordFarbe), X, Y, posPolter[iZoomMap].symbol.Size, posPolter[iZoomMap].symbol.Size);
-                        g.DrawEllipse(new Pen(Color.Black, 2), X, Y, posPolter[iZoomMap].symbol.Size, posPolter[iZoomMap].symbol.Size);
+                        g.FillEllipse(new SolidBrush(KoordFarbe), X, Y, posPolter1[iMarkPolter].symbol.Size, posPolter1[iMarkPolter].symbol.Size);
+                        g.DrawEllipse(new Pen(Color.Black, 2), X, Y, posPolter1[iMarkPolter].symbol.Size, posPolter1[iMarkPolter].symbol.Size);
                     }
                 }
 
@@ -1797,6 +1796,7 @@ namespace GeoViewer
                 Console.WriteLine(ex.Message);
             }
 
+            g.Dispose();
             Cursor.Current = Cursors.Default;
             label1.Visible = false;
             return bmp;
@@ -1829,7 +1829,9 @@ namespace GeoViewer
             // as a whole.
             if (strMapName == null) return;
             if (bPaint == false) return;
+            Image imgOld = panel1.BackgroundImage;
             panel1.BackgroundImage = GetBackgroundImage();
+            if (imgOld != null) imgOld.Dispose();
             panel2.Visible = bShowScale;
             PositionScale();
             if (BitmapCreated != null) BitmapCreated(this, null);
@@ -2035,10 +2037,12 @@ namespace GeoViewer
                 if (strMapName == null) return;
                 if (bPaint == false) return;
                 Image imgBackground = GetBackgroundImage();
+                Image imgOld = panel1.BackgroundImage;
                 ClearMap();
                 panel1.Left = 0;
                 panel1.Top = 0;
                 panel1.BackgroundImage = imgBackground;
+                if (imgOld != null) imgOld.Dispose();
                 panel2.Visible = bShowScale;
                 PositionScale();
                 if (BitmapCreated != null) BitmapCreated(this, null);
@@ -2258,6 +2262,7 @@ namespace GeoViewer
 
                         if (!bUniColor)
                             imgFresh.Save(strPath, ImageFormat.Tiff);
+                        imgFresh.Dispose();
                     }
                 }
             }
@@ -2432,7 +2437,7 @@ namespace GeoViewer
                     if (parentCtrl != null && m.Msg == 0x20A)
                     {
                         // get the window under the mouse coordinates, this can be an unfocused control
-                        Point screenCoord = new Point(m.LParam.ToInt32() & 0xffff, m.LParam.ToInt32() >> 16);
+                        Point screenCoord = new Point((int)m.LParam.ToInt64() & 0xffff, (int)m.LParam.ToInt64() >> 16);
                         Point clientCoord = _ctrl.PointToClient(screenCoord);
 
                         // The wheel is handled only when this control is the direct child of its
@@ -2441,7 +2446,7 @@ namespace GeoViewer
                         if (_ctrl.ClientRectangle.Contains(clientCoord) && _ctrl == parentCtrl.GetChildAtPoint(parentCtrl.PointToClient(screenCoord)))
                         {
                             // scroll if the window under the mouse is the control
-                            int wParam = m.WParam.ToInt32();
+                            int wParam = (int)m.WParam.ToInt64();
                             // The low word of WParam carries the button flags: 0x1 left, 0x2
                             // right, 0x10 middle, 0x20 and 0x40 the X buttons.
                             Func<int, MouseButtons, MouseButtons> translateButtons = (int flag, MouseButtons button) => ((wParam & flag) == flag) ? button : 0;

@@ -102,12 +102,16 @@ namespace DotSpatial.Data.Rasters.GdalExtension
             int x0 = (int)Math.Max(0, Math.Floor(left)), x1 = (int)Math.Min(Width, Math.Ceiling(right));
             int y0 = (int)Math.Max(0, Math.Floor(top)), y1 = (int)Math.Min(Height, Math.Ceiling(bottom));
             if (x1 <= x0 || y1 <= y0) return bmp;
-            // Where that window lands in the bitmap.
+            // Where that window lands in the bitmap: its whole cells may begin before the extent.
             double sx = rectangle.Width / (right - left), sy = rectangle.Height / (bottom - top);
             int dx = (int)Math.Round((x0 - left) * sx), dy = (int)Math.Round((y0 - top) * sy);
-            int dw = Math.Max(1, Math.Min(rectangle.Width - dx, (int)Math.Round((x1 - x0) * sx)));
-            int dh = Math.Max(1, Math.Min(rectangle.Height - dy, (int)Math.Round((y1 - y0) * sy)));
-            Draw(bmp, new Rectangle(dx, dy, dw, dh), x0, y0, x1 - x0, y1 - y0);
+            int dw = Math.Max(1, (int)Math.Round((x1 - x0) * sx)), dh = Math.Max(1, (int)Math.Round((y1 - y0) * sy));
+            using (Bitmap window = new Bitmap(dw, dh, PixelFormat.Format32bppArgb))
+            using (Graphics g = Graphics.FromImage(bmp))
+            {
+                Draw(window, new Rectangle(0, 0, dw, dh), x0, y0, x1 - x0, y1 - y0);
+                g.DrawImageUnscaled(window, dx, dy);
+            }
             return bmp;
         }
 

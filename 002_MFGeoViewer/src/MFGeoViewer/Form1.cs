@@ -421,8 +421,7 @@ namespace MFGeoViewer
                                 }
                                 for (int x = 0; x < lStufen.Length; x++)
                                     if (lStufen[x] >= int.Parse(val1) && lStufen[x] <= int.Parse(val2))
-                                        if (iErstinitialisierung == 1) strZoomMaps[x] = s.Replace("%Forstamt%", strForstamt);
-                                        else strZoomMaps[x] = s;
+                                        strZoomMaps[x] = s.Split(':')[0].Replace("%Forstamt%", strForstamt);
                             }
                             // Text after ':' names the transparent colour. Without it the map has
                             // no transparent colour.
@@ -2441,7 +2440,7 @@ namespace MFGeoViewer
                             }
                             if (marktype == 2)
                             {
-                                i = geoViewerControl1.posPolter1.Length - 1;
+                                i = geoViewerControl1.posText.Length - 1;
                                 geo.BeginFigure(geoViewerControl1.posText[i].XKoord, geoViewerControl1.posText[i].YKoord);
                                 geo.EndFigure();
                             }

@@ -146,13 +146,19 @@ namespace MFGeoViewer
                                 {
                                     style2 = FindStyle(p.StyleUrl, p.Styles);
                                 }
+                                // An icon that can't be fetched or read leaves the placemark a label.
                                 if (style2 != null && style2.Icon != null)
                                 {
-                                    WebRequest request = WebRequest.Create(style2.Icon.Icon.Href);
-                                    WebResponse response = request.GetResponse();
-                                    Stream stream = response.GetResponseStream();
-                                    symbol.Bitmap = new Bitmap(stream);
-                                    symbol.Size = form1.symbolPos2.Size;
+                                    try
+                                    {
+                                        WebRequest request = WebRequest.Create(style2.Icon.Icon.Href);
+                                        using (WebResponse response = request.GetResponse())
+                                        using (Bitmap icon = new Bitmap(response.GetResponseStream()))
+                                            symbol.Bitmap = new Bitmap(icon);
+                                        symbol.Size = form1.symbolPos2.Size;
+                                    }
+                                    catch
+                                    { }
                                 }
                                 if (symbol.Bitmap != null)
                                 {
