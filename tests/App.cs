@@ -60,7 +60,7 @@ namespace MFGeoViewer.Tests
         {
             File.WriteAllText(Path.Combine(ExeDir, "MF.GeoViewer_Pfade.ini"), "[Pfade]\nMF.GeoViewer.ini_Pfad=" + Dir + "\nPosition.xml_Pfad=" + Dir + "\n");
             Program.bRun = true;
-            Program.bKlmFile = false;
+            Program.bKmlFile = false;
             Program.bGeoDb = false;
             Program.strKml = null;
             Exception error = null;

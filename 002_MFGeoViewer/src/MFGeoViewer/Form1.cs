@@ -1084,9 +1084,9 @@ namespace MFGeoViewer
                 // In view mode (points cannot be set) or when a KML file is shown, the map is
                 // auto-fitted. The resulting scale is then merged into the zoom steps so zooming
                 // can come back to it.
-                if (!bCanSetPolter || Program.bKlmFile)
+                if (!bCanSetPolter || Program.bKmlFile)
                 {
-                    if (Program.bKlmFile) geoViewerControl1.PerformAutoScale(true);
+                    if (Program.bKmlFile) geoViewerControl1.PerformAutoScale(true);
                     else geoViewerControl1.PerformAutoScale();
                     if (iErstinitialisierung != 1) geoViewerControl1.bPaint = true;
                     geoViewerControl1.PerformOptimalLayout();
@@ -1417,7 +1417,7 @@ namespace MFGeoViewer
         /// </summary>
         private void SaveElements()
         {
-            if (!Program.bKlmFile && !Program.bGeoDb)
+            if (!Program.bKmlFile && !Program.bGeoDb)
             {
                 XmlDocument doc = new XmlDocument();
                 XmlNode root, node;
@@ -1534,7 +1534,7 @@ namespace MFGeoViewer
                 XmlElement element;
                 Position pos = new Position((Longitude)geoViewerControl1.posPolter[0].XKoord, (Latitude)geoViewerControl1.posPolter[0].YKoord);
 
-                if (!Program.bKlmFile && !Program.bGeoDb)
+                if (!Program.bKmlFile && !Program.bGeoDb)
                 {
                     doc = new XmlDocument();
                     element = doc.CreateElement("GeoViewer");
@@ -2412,7 +2412,7 @@ namespace MFGeoViewer
             }
             if (poly > 0)
             {
-                if (!Program.bKlmFile && !Program.bGeoDb)
+                if (!Program.bKmlFile && !Program.bGeoDb)
                 {
                     SaveElements();
                 }
@@ -2465,7 +2465,7 @@ namespace MFGeoViewer
                             spatialConnection.Close();
                         }
                     }
-                    if (Program.bKlmFile)
+                    if (Program.bKmlFile)
                     {
                         TextReader reader = File.OpenText(Program.strKml);
                         KmlFile kmlFile = KmlFile.Load(reader);

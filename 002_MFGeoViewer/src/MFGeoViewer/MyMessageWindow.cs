@@ -228,10 +228,10 @@ namespace MFGeoViewer
                                 polter = polter + 1;
                             }
                         }
-                        Program.bKlmFile = true;
+                        Program.bKmlFile = true;
                     }
                 }
-                if (!Program.bKlmFile && Program.strDbConnection != null && Program.strDbTable != null)
+                if (!Program.bKmlFile && Program.strDbConnection != null && Program.strDbTable != null)
                 {
                     SqlConnection conn = new SqlConnection(Program.strDbConnection);
                     conn.Open();
@@ -274,7 +274,7 @@ namespace MFGeoViewer
                     conn.Close();
                     Program.bGeoDb = true;
                 }
-                if (!Program.bKlmFile && !Program.bGeoDb)
+                if (!Program.bKmlFile && !Program.bGeoDb)
                 {
                     if (File.Exists(Program.strPositionPath + Path.DirectorySeparatorChar + "position.xml"))
                     {

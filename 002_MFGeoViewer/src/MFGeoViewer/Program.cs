@@ -31,7 +31,7 @@ namespace MFGeoViewer
         /// exit without running the message loop.
         /// </summary>
         public static bool bRun = true;
-        public static bool bKlmFile = false;
+        public static bool bKmlFile = false;
         public static bool bGeoDb = false;
         public static bool bPositionXml = false;
 
