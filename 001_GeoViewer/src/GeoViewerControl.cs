@@ -832,8 +832,8 @@ namespace GeoViewer
             this.Enabled = false;
             if (iErstinitialisierung == 1)
             {
-                Thread squereWorkerThread = new Thread(Erstinitialisierung);
-                squereWorkerThread.Start();
+                Thread workerThread = new Thread(Erstinitialisierung);
+                workerThread.Start();
             }
             else
             {
@@ -977,19 +977,19 @@ namespace GeoViewer
                 int lImageX = (int)((posCenter[iZoomMap].X - dPixelsX[iZoomMap] / 2) / (iMapWidthPx[iZoomMap] / iMatrixX[iZoomMap]));
                 int lImageY = (int)((posCenter[iZoomMap].Y - dPixelsY[iZoomMap] / 2) / (iMapHeightPx[iZoomMap] / iMatrixY[iZoomMap]));
 
-                // dançasX is the screen x of the left edge of the first tile drawn. It takes how
-                // far the view corner lies inside that tile, scales it from source to screen
+                // dFirstTileX is the screen x of the left edge of the first tile drawn. It takes
+                // how far the view corner lies inside that tile, scales it from source to screen
                 // pixels and negates it. Example: center 7000 and dPixelsX 12700 give a corner of
                 // 650. With 512-px tiles, lImageX is 1 and the remainder is 138. Times 960 / 12700
                 // that is 10.4, so posX is -10.
-                double dançasX = (double)posCenter[iZoomMap].X - (double)dPixelsX[iZoomMap] / 2;
-                double dançasY = (double)posCenter[iZoomMap].Y - (double)dPixelsY[iZoomMap] / 2;
-                dançasX -= lImageX * iMapWidthPx[iZoomMap] / iMatrixX[iZoomMap];
-                dançasY -= lImageY * iMapHeightPx[iZoomMap] / iMatrixY[iZoomMap];
-                dançasX *= -1 * iWholeWidth / dPixelsX[iZoomMap];
-                dançasY *= -1 * iWholeHeight / dPixelsY[iZoomMap];
-                int posX = (int)dançasX;
-                int posY = (int)dançasY;
+                double dFirstTileX = (double)posCenter[iZoomMap].X - (double)dPixelsX[iZoomMap] / 2;
+                double dFirstTileY = (double)posCenter[iZoomMap].Y - (double)dPixelsY[iZoomMap] / 2;
+                dFirstTileX -= lImageX * iMapWidthPx[iZoomMap] / iMatrixX[iZoomMap];
+                dFirstTileY -= lImageY * iMapHeightPx[iZoomMap] / iMatrixY[iZoomMap];
+                dFirstTileX *= -1 * iWholeWidth / dPixelsX[iZoomMap];
+                dFirstTileY *= -1 * iWholeHeight / dPixelsY[iZoomMap];
+                int posX = (int)dFirstTileX;
+                int posY = (int)dFirstTileY;
 
                 Rectangle rectDest = new Rectangle(0, 0, 0, 0);
                 ImageAttributes imgattr = new ImageAttributes();
@@ -1317,7 +1317,7 @@ namespace GeoViewer
                     if (!wmsUseMapCache[iZoomMap])
                         break;
 
-                    posX = (int)dançasX;
+                    posX = (int)dFirstTileX;
                     lImageX = (int)((posCenter[iZoomMap].X - dPixelsX[iZoomMap] / 2) / (iMapWidthPx[iZoomMap] / iMatrixX[iZoomMap]));
                     posY += rectDest.Height;
                     lImageY++;
@@ -1440,19 +1440,19 @@ namespace GeoViewer
                         {
                             // noch rechtsverschiebung möglich?
                             Rectangle rectBoth = new Rectangle(posPolter1[iTrans[iTransFirst]].rect.X + 3 + posPolter1[iTrans[iTransFirst]].symbol.Size + 3 + posPolter1[iTrans[iTransFirst]].rect.Width, posPolter1[iTrans[iTransFirst]].rect.Y, posPolter1[iTrans[iTransFirst]].rect.Width, posPolter1[iTrans[iTransFirst]].rect.Height);
-                            bool iFirstInit = false;
+                            bool bOverlap = false;
                             for (long iTransSecond = 0; iTransSecond < lMaxTrans; iTransSecond++)
                             {
                                 if (iTransFirst != iTransSecond)
                                 {
                                     if (rectBoth.IntersectsWith(posPolter1[iTrans[iTransSecond]].rect))
                                     {
-                                        iFirstInit = true;
+                                        bOverlap = true;
                                         break;
                                     }
                                 }
                             }
-                            if (!iFirstInit)
+                            if (!bOverlap)
                             {
                                 posPolter1[iTrans[iTransFirst]].text_X = (posPolter1[iTrans[iTransFirst]].text_X + 3 + posPolter1[iTrans[iTransFirst]].symbol.Size + 3 + posPolter1[iTrans[iTransFirst]].rect.Width);
                                 posPolter1[iTrans[iTransFirst]].rect.X = (posPolter1[iTrans[iTransFirst]].rect.X + 3 + posPolter1[iTrans[iTransFirst]].symbol.Size + 3 + posPolter1[iTrans[iTransFirst]].rect.Width);
@@ -1843,12 +1843,13 @@ namespace GeoViewer
         /// <returns></returns>
         private int CalculatePixels(long meters, int width)
         {
-            // Xyz is the number of source pixels across width, and Ccm is the same span in ground
-            // centimetres. The result reduces to meters * 100 * iDpi / (2.54 * lScale), so width
-            // cancels out. Example: 1000 m at 1:25000 and 96 dpi gives 9600000 / 63500 = 151 px.
-            double Xyz = iMapWidthPx[0] / (iMapWidthCm[0] / (((double)width / iDpi) * 2.54 * lScale));
-            double Ccm = (Xyz * iMapWidthCm[0] / iMapWidthPx[0]);
-            return ((int)(meters * 100 * width / Ccm));
+            // dSourcePixels is the number of source pixels across width, and dGroundCm is the same
+            // span in ground centimetres. The result reduces to meters * 100 * iDpi / (2.54 *
+            // lScale), so width cancels out. Example: 1000 m at 1:25000 and 96 dpi gives 9600000 /
+            // 63500 = 151 px.
+            double dSourcePixels = iMapWidthPx[0] / (iMapWidthCm[0] / (((double)width / iDpi) * 2.54 * lScale));
+            double dGroundCm = (dSourcePixels * iMapWidthCm[0] / iMapWidthPx[0]);
+            return ((int)(meters * 100 * width / dGroundCm));
         }
 
         /// <summary>
@@ -3256,59 +3257,59 @@ namespace GeoViewer
             }
 
             // Punkttest
-            for (int iMap = 0; iMap < posPolter1.Length; iMap++)
+            for (int p = 0; p < posPolter1.Length; p++)
             {
                 // A symbol is hit within Size / 2 px of its centre on both axes. Symbols are
                 // tested before marker labels, and marker labels before free labels. Markers
                 // report their stored input coordinates, while free labels report 0, 0.
-                int X = (int)((posPolter1[iMap].X - posCorner[0].X) * iWholeWidth / dPixelsX[0]);
-                int Y = (int)((posPolter1[iMap].Y - posCorner[0].Y) * iWholeHeight / dPixelsY[0]);
-                int lRad = posPolter1[iMap].symbol.Size / 2;
+                int X = (int)((posPolter1[p].X - posCorner[0].X) * iWholeWidth / dPixelsX[0]);
+                int Y = (int)((posPolter1[p].Y - posCorner[0].Y) * iWholeHeight / dPixelsY[0]);
+                int lRad = posPolter1[p].symbol.Size / 2;
 
                 if (e.X >= X - lRad && e.X <= X + lRad && e.Y >= (Y - lRad) && e.Y <= (Y + lRad))
                 {
                     if (e.Button == MouseButtons.Right)
                     {
                         if (GeoViewerMarkerRightClick != null)
-                            GeoViewerMarkerRightClick(this, new GeoViewerEventArgs(posPolter1[iMap].ID, posPolter1[iMap].XKoord, posPolter1[iMap].YKoord, posPolter1[iMap].text, e.X, e.Y, (long)(lScale + 0.5)));
+                            GeoViewerMarkerRightClick(this, new GeoViewerEventArgs(posPolter1[p].ID, posPolter1[p].XKoord, posPolter1[p].YKoord, posPolter1[p].text, e.X, e.Y, (long)(lScale + 0.5)));
                     }
                     else
                     {
                         if (GeoViewerMarkerClick != null)
-                            GeoViewerMarkerClick(this, new GeoViewerEventArgs(posPolter1[iMap].ID, posPolter1[iMap].XKoord, posPolter1[iMap].YKoord, posPolter1[iMap].text, e.X, e.Y, (long)(lScale + 0.5)));
+                            GeoViewerMarkerClick(this, new GeoViewerEventArgs(posPolter1[p].ID, posPolter1[p].XKoord, posPolter1[p].YKoord, posPolter1[p].text, e.X, e.Y, (long)(lScale + 0.5)));
                     }
 
                     return;
                 }
             }
-            for (int iMap = 0; iMap < posPolter1.Length; iMap++)
-                if (e.X >= posPolter1[iMap].rect.Left && e.X <= posPolter1[iMap].rect.Right && e.Y >= posPolter1[iMap].rect.Top && e.Y <= posPolter1[iMap].rect.Bottom)
+            for (int p = 0; p < posPolter1.Length; p++)
+                if (e.X >= posPolter1[p].rect.Left && e.X <= posPolter1[p].rect.Right && e.Y >= posPolter1[p].rect.Top && e.Y <= posPolter1[p].rect.Bottom)
                 {
                     if (e.Button == MouseButtons.Right)
                     {
                         if (GeoViewerLabelRightClick != null)
-                            GeoViewerLabelRightClick(this, new GeoViewerEventArgs(posPolter1[iMap].ID, posPolter1[iMap].XKoord, posPolter1[iMap].YKoord, posPolter1[iMap].text, e.X, e.Y, (long)(lScale + 0.5)));
+                            GeoViewerLabelRightClick(this, new GeoViewerEventArgs(posPolter1[p].ID, posPolter1[p].XKoord, posPolter1[p].YKoord, posPolter1[p].text, e.X, e.Y, (long)(lScale + 0.5)));
                     }
                     else
                     {
                         if (GeoViewerLabelClick != null)
-                            GeoViewerLabelClick(this, new GeoViewerEventArgs(posPolter1[iMap].ID, posPolter1[iMap].XKoord, posPolter1[iMap].YKoord, posPolter1[iMap].text, e.X, e.Y, (long)(lScale + 0.5)));
+                            GeoViewerLabelClick(this, new GeoViewerEventArgs(posPolter1[p].ID, posPolter1[p].XKoord, posPolter1[p].YKoord, posPolter1[p].text, e.X, e.Y, (long)(lScale + 0.5)));
                     }
                     return;
                 }
 
-            for (int iMap = 0; iMap < posText.Length; iMap++)
-                if (e.X >= posText[iMap].rect.Left && e.X <= posText[iMap].rect.Right && e.Y >= posText[iMap].rect.Top && e.Y <= posText[iMap].rect.Bottom)
+            for (int p = 0; p < posText.Length; p++)
+                if (e.X >= posText[p].rect.Left && e.X <= posText[p].rect.Right && e.Y >= posText[p].rect.Top && e.Y <= posText[p].rect.Bottom)
                 {
                     if (e.Button == MouseButtons.Right)
                     {
                         if (GeoViewerLabelRightClick != null)
-                            GeoViewerLabelRightClick(this, new GeoViewerEventArgs(posText[iMap].ID, 0, 0, posText[iMap].text, e.X, e.Y, (long)(lScale + 0.5)));
+                            GeoViewerLabelRightClick(this, new GeoViewerEventArgs(posText[p].ID, 0, 0, posText[p].text, e.X, e.Y, (long)(lScale + 0.5)));
                     }
                     else
                     {
                         if (GeoViewerLabelClick != null)
-                            GeoViewerLabelClick(this, new GeoViewerEventArgs(posText[iMap].ID, 0, 0, posText[iMap].text, e.X, e.Y, (long)(lScale + 0.5)));
+                            GeoViewerLabelClick(this, new GeoViewerEventArgs(posText[p].ID, 0, 0, posText[p].text, e.X, e.Y, (long)(lScale + 0.5)));
                     }
                     return;
                 }
@@ -3660,8 +3661,8 @@ namespace GeoViewer
 
         private Position UtmToWgs(ZoneLetter zoneletter, int zonenumber, double X, double Y)
         {
-            double[] desX = new double[] { X, Y };
-            double[] desY = new double[1];
+            double[] xy = new double[] { X, Y };
+            double[] z = new double[1];
 
             DotSpatial.Projections.ProjectionInfo p_src = DotSpatial.Projections.KnownCoordinateSystems.Projected.UtmWgs1984.WGS1984UTMZone32N;
             // Only zones 28 to 35 are mapped; any other zone number uses zone 32N.
@@ -3678,16 +3679,16 @@ namespace GeoViewer
             }
             DotSpatial.Projections.ProjectionInfo p_dest = DotSpatial.Projections.KnownCoordinateSystems.Geographic.World.WGS1984;
 
-            DotSpatial.Projections.Reproject.ReprojectPoints(desX, desY, p_src, p_dest, 0, 1);
-            // DotSpatial reprojects in place: desX holds the x,y pair and desY is the z array.
+            DotSpatial.Projections.Reproject.ReprojectPoints(xy, z, p_src, p_dest, 0, 1);
+            // DotSpatial reprojects in place: xy holds the x,y pair and z the heights.
             // Position is built from longitude then latitude.
-            return new Position((Longitude)desX[0], (Latitude)desX[1]);
+            return new Position((Longitude)xy[0], (Latitude)xy[1]);
         }
 
         private void WgsToUtm(Position position, int zonenumber, out double easting, out double northing)
         {
-            double[] desX = new double[] { position.Longitude.DecimalDegrees, position.Latitude.DecimalDegrees };
-            double[] desY = new double[1];
+            double[] xy = new double[] { position.Longitude.DecimalDegrees, position.Latitude.DecimalDegrees };
+            double[] z = new double[1];
 
             DotSpatial.Projections.ProjectionInfo p_dest = DotSpatial.Projections.KnownCoordinateSystems.Projected.UtmWgs1984.WGS1984UTMZone32N;
             switch (zonenumber)
@@ -3703,40 +3704,40 @@ namespace GeoViewer
             }
             DotSpatial.Projections.ProjectionInfo p_src = DotSpatial.Projections.KnownCoordinateSystems.Geographic.World.WGS1984;
 
-            DotSpatial.Projections.Reproject.ReprojectPoints(desX, desY, p_src, p_dest, 0, 1);
-            easting = desX[0];
-            northing = desX[1];
+            DotSpatial.Projections.Reproject.ReprojectPoints(xy, z, p_src, p_dest, 0, 1);
+            easting = xy[0];
+            northing = xy[1];
         }
 
         private Position WebToWgs(double X, double Y)
         {
-            double[] desX = new double[] { X, Y };
-            double[] desY = new double[1];
+            double[] xy = new double[] { X, Y };
+            double[] z = new double[1];
 
             DotSpatial.Projections.ProjectionInfo p_src = DotSpatial.Projections.KnownCoordinateSystems.Projected.World.WebMercator;
             DotSpatial.Projections.ProjectionInfo p_dest = DotSpatial.Projections.KnownCoordinateSystems.Geographic.World.WGS1984;
 
-            DotSpatial.Projections.Reproject.ReprojectPoints(desX, desY, p_src, p_dest, 0, 1);
-            return new Position((Longitude)desX[0], (Latitude)desX[1]);
+            DotSpatial.Projections.Reproject.ReprojectPoints(xy, z, p_src, p_dest, 0, 1);
+            return new Position((Longitude)xy[0], (Latitude)xy[1]);
         }
 
         private void WgsToWeb(Position position, out double easting, out double northing)
         {
-            double[] desX = new double[] { position.Longitude.DecimalDegrees, position.Latitude.DecimalDegrees };
-            double[] desY = new double[1];
+            double[] xy = new double[] { position.Longitude.DecimalDegrees, position.Latitude.DecimalDegrees };
+            double[] z = new double[1];
 
             DotSpatial.Projections.ProjectionInfo p_src = DotSpatial.Projections.KnownCoordinateSystems.Geographic.World.WGS1984;
             DotSpatial.Projections.ProjectionInfo p_dest = DotSpatial.Projections.KnownCoordinateSystems.Projected.World.WebMercator;
 
-            DotSpatial.Projections.Reproject.ReprojectPoints(desX, desY, p_src, p_dest, 0, 1);
-            easting = desX[0];
-            northing = desX[1];
+            DotSpatial.Projections.Reproject.ReprojectPoints(xy, z, p_src, p_dest, 0, 1);
+            easting = xy[0];
+            northing = xy[1];
         }
 
         private Position GkToWgs(double X, double Y, int zone)
         {
-            double[] desX = new double[] { X, Y };
-            double[] desY = new double[1];
+            double[] xy = new double[] { X, Y };
+            double[] z = new double[1];
 
             DotSpatial.Projections.ProjectionInfo p_src;
             // Zones 2, 3 and 4 are mapped; every other value uses zone 5.
@@ -3749,14 +3750,14 @@ namespace GeoViewer
             }
             DotSpatial.Projections.ProjectionInfo p_dest = DotSpatial.Projections.KnownCoordinateSystems.Geographic.World.WGS1984;
 
-            DotSpatial.Projections.Reproject.ReprojectPoints(desX, desY, p_src, p_dest, 0, 1);
-            return new Position((Longitude)desX[0], (Latitude)desX[1]);
+            DotSpatial.Projections.Reproject.ReprojectPoints(xy, z, p_src, p_dest, 0, 1);
+            return new Position((Longitude)xy[0], (Latitude)xy[1]);
         }
 
         private void WgsToGk(Position position, out double easting, out double northing, int zone)
         {
-            double[] desX = new double[] { position.Longitude.DecimalDegrees, position.Latitude.DecimalDegrees };
-            double[] desY = new double[1];
+            double[] xy = new double[] { position.Longitude.DecimalDegrees, position.Latitude.DecimalDegrees };
+            double[] z = new double[1];
 
             DotSpatial.Projections.ProjectionInfo p_src = DotSpatial.Projections.KnownCoordinateSystems.Geographic.World.WGS1984;
             DotSpatial.Projections.ProjectionInfo p_dest;
@@ -3767,9 +3768,9 @@ namespace GeoViewer
                 case 4: p_dest = DotSpatial.Projections.KnownCoordinateSystems.Projected.NationalGrids.DHDN3DegreeGaussZone4; break;
                 default: p_dest = DotSpatial.Projections.KnownCoordinateSystems.Projected.NationalGrids.DHDN3DegreeGaussZone5; break;
             }
-            DotSpatial.Projections.Reproject.ReprojectPoints(desX, desY, p_src, p_dest, 0, 1);
-            easting = desX[0];
-            northing = desX[1];
+            DotSpatial.Projections.Reproject.ReprojectPoints(xy, z, p_src, p_dest, 0, 1);
+            easting = xy[0];
+            northing = xy[1];
         }
 
         /// <summary>
