@@ -11,7 +11,6 @@ using System.Xml;
 using DotSpatial.Data;
 using DotSpatial.Data.Rasters.GdalExtension;
 using DotSpatial.Positioning;
-using Esri.ArcGISRuntime.Mapping;
 using Wms.Client;
 
 namespace GeoViewer
@@ -324,7 +323,6 @@ namespace GeoViewer
             zonenumber = new int[strMapPath.Length];
             iBlockWidth = new int[strMapPath.Length];
             iBlockHeight = new int[strMapPath.Length];
-            iMatrixY = new double[strMapPath.Length];
             iMatrixX = new double[strMapPath.Length];
             iMatrixY = new double[strMapPath.Length];
             iMapWidthPx = new double[strMapPath.Length];
@@ -343,7 +341,6 @@ namespace GeoViewer
             {
                 // A leading backslash is removed so that the path becomes relative.
                 if (strMapPath[iSeg][0] == '\\') strMapPath[iSeg] = strMapPath[iSeg].Remove(0, 1);
-                Byte[] strgbBildpfad = Encoding.ASCII.GetBytes(strMapPath[iSeg] + "\0");
                 int lXSegment = 0;
                 int lYSegment = 0;
 
@@ -444,8 +441,8 @@ namespace GeoViewer
                                 dUtmX[iSeg] = cache.TileInfo.Origin.X;
                                 dUtmY[iSeg] = cache.TileInfo.Origin.Y;
                                 zonenumber[iSeg] = 32;
-                                dPixelHeight[iSeg] = ((ImageTiledLayer)tiledlayer).TileInfo.LevelsOfDetail[iSeg].Resolution;
-                                dPixelWidth[iSeg] = ((ImageTiledLayer)tiledlayer).TileInfo.LevelsOfDetail[iSeg].Resolution;
+                                dPixelHeight[iSeg] = tiledlayer.TileInfo.LevelsOfDetail[iSeg].Resolution;
+                                dPixelWidth[iSeg] = tiledlayer.TileInfo.LevelsOfDetail[iSeg].Resolution;
                             }
                             else
                             {
@@ -943,14 +940,14 @@ namespace GeoViewer
                 // tiles that is 7.8125 columns, which is not rounded.
                 if (strMapPath[iZoomMap].ToLower().EndsWith(".tpk"))
                 {
-                    iMapHeightCm[iZoomMap] = ((ImageTiledLayer)tiledlayer).FullExtent.Height * 100;
-                    iMapWidthCm[iZoomMap] = ((ImageTiledLayer)tiledlayer).FullExtent.Width * 100;
-                    iDpi = ((ImageTiledLayer)tiledlayer).TileInfo.Dpi;
-                    double resolution = ((ImageTiledLayer)tiledlayer).TileInfo.LevelsOfDetail[iZoomMap].Resolution;
+                    iMapHeightCm[iZoomMap] = tiledlayer.FullExtent.Height * 100;
+                    iMapWidthCm[iZoomMap] = tiledlayer.FullExtent.Width * 100;
+                    iDpi = tiledlayer.TileInfo.Dpi;
+                    double resolution = tiledlayer.TileInfo.LevelsOfDetail[iZoomMap].Resolution;
                     iMapHeightPx[iZoomMap] = iMapHeightCm[iZoomMap] / 100 / resolution;
                     iMapWidthPx[iZoomMap] = iMapWidthCm[iZoomMap] / 100 / resolution;
-                    iBlockWidth[iZoomMap] = ((ImageTiledLayer)tiledlayer).TileInfo.TileWidth;
-                    iBlockHeight[iZoomMap] = ((ImageTiledLayer)tiledlayer).TileInfo.TileHeight;
+                    iBlockWidth[iZoomMap] = tiledlayer.TileInfo.TileWidth;
+                    iBlockHeight[iZoomMap] = tiledlayer.TileInfo.TileHeight;
                     iMatrixX[iZoomMap] = iMapWidthPx[iZoomMap] / iBlockWidth[iZoomMap];
                     iMatrixY[iZoomMap] = iMapHeightPx[iZoomMap] / iBlockHeight[iZoomMap];
                 }
@@ -962,8 +959,8 @@ namespace GeoViewer
                 // Example: 960 px at 96 dpi is 25.4 cm; at 1:10000 that is 254000 ground cm. For a
                 // map of 10240 px over 204800 cm (0.2 m pixels), this gives 10240 * 254000 /
                 // 204800 = 12700 source pixels.
-                dPixelsX[iZoomMap] = iMapWidthPx[iZoomMap] / (iMapWidthCm[iZoomMap] / (((double)iWholeWidth / iDpi) * 2.54 * lScale));
-                dPixelsY[iZoomMap] = iMapHeightPx[iZoomMap] / (iMapHeightCm[iZoomMap] / (((double)iWholeHeight / iDpi) * 2.54 * lScale));
+                dPixelsX[iZoomMap] = iMapWidthPx[iZoomMap] / (iMapWidthCm[iZoomMap] / ((iWholeWidth / iDpi) * 2.54 * lScale));
+                dPixelsY[iZoomMap] = iMapHeightPx[iZoomMap] / (iMapHeightCm[iZoomMap] / ((iWholeHeight / iDpi) * 2.54 * lScale));
 
                 posCorner[iZoomMap].X = posCenter[iZoomMap].X - dPixelsX[iZoomMap] / 2;
                 posCorner[iZoomMap].Y = posCenter[iZoomMap].Y - dPixelsY[iZoomMap] / 2;
@@ -982,8 +979,8 @@ namespace GeoViewer
                 // pixels and negates it. Example: center 7000 and dPixelsX 12700 give a corner of
                 // 650. With 512-px tiles, lImageX is 1 and the remainder is 138. Times 960 / 12700
                 // that is 10.4, so posX is -10.
-                double dFirstTileX = (double)posCenter[iZoomMap].X - (double)dPixelsX[iZoomMap] / 2;
-                double dFirstTileY = (double)posCenter[iZoomMap].Y - (double)dPixelsY[iZoomMap] / 2;
+                double dFirstTileX = posCenter[iZoomMap].X - dPixelsX[iZoomMap] / 2;
+                double dFirstTileY = posCenter[iZoomMap].Y - dPixelsY[iZoomMap] / 2;
                 dFirstTileX -= lImageX * iMapWidthPx[iZoomMap] / iMatrixX[iZoomMap];
                 dFirstTileY -= lImageY * iMapHeightPx[iZoomMap] / iMatrixY[iZoomMap];
                 dFirstTileX *= -1 * iWholeWidth / dPixelsX[iZoomMap];
@@ -1082,8 +1079,6 @@ namespace GeoViewer
                             // missing file stays missing and is skipped below.
                             if (!File.Exists(strPath) && iErstinitialisierung == 0)
                             {
-                                Byte[] strgbBildpfad = Encoding.ASCII.GetBytes(strMapPath[iZoomMap] + "\0");
-                                Byte[] strgbCachepfad = Encoding.ASCII.GetBytes(strPath + "\0");
                                 try
                                 {
                                     if (strMapPath[iZoomMap].ToLower().EndsWith(".tpk"))
@@ -1116,7 +1111,7 @@ namespace GeoViewer
                                                     // hides seams between neighbours. Edge tiles smaller
                                                     // than a block are scaled by their real size
                                                     // relative to the block size.
-                                                    Rectangle rectDestFresh = new Rectangle(rectDest.Left - 1, rectDest.Top - 1, (int)(rectDest.Width * imgFresh.Width / iBlockWidth[iZoomMap]) + 2, (int)(rectDest.Height * imgFresh.Height / iBlockHeight[iZoomMap]) + 2);
+                                                    Rectangle rectDestFresh = new Rectangle(rectDest.Left - 1, rectDest.Top - 1, rectDest.Width * imgFresh.Width / iBlockWidth[iZoomMap] + 2, rectDest.Height * imgFresh.Height / iBlockHeight[iZoomMap] + 2);
                                                     g.DrawImage(imgFresh, rectDestFresh, 0, 0, imgFresh.Width, imgFresh.Height, GraphicsUnit.Pixel, imgattr);
                                                     imgFresh.Dispose();
                                                 }
@@ -1291,7 +1286,7 @@ namespace GeoViewer
                                         if (!wmsUseMapCache[iZoomMap])
                                             rectDestFresh = new Rectangle(0, 0, iWholeWidth, iWholeHeight);
                                         else
-                                            rectDestFresh = new Rectangle(rectDest.Left - 1, rectDest.Top - 1, (int)(rectDest.Width * imgDest.Width / iBlockWidth[iZoomMap]) + 2, (int)(rectDest.Height * imgDest.Height / iBlockHeight[iZoomMap]) + 2);
+                                            rectDestFresh = new Rectangle(rectDest.Left - 1, rectDest.Top - 1, rectDest.Width * imgDest.Width / iBlockWidth[iZoomMap] + 2, rectDest.Height * imgDest.Height / iBlockHeight[iZoomMap] + 2);
                                         g.DrawImage(imgDest, rectDestFresh, 0, 0, imgDest.Width, imgDest.Height, GraphicsUnit.Pixel, imgattr);
                                         imgDest.Dispose();
                                     }
@@ -1847,7 +1842,7 @@ namespace GeoViewer
             // span in ground centimetres. The result reduces to meters * 100 * iDpi / (2.54 *
             // lScale), so width cancels out. Example: 1000 m at 1:25000 and 96 dpi gives 9600000 /
             // 63500 = 151 px.
-            double dSourcePixels = iMapWidthPx[0] / (iMapWidthCm[0] / (((double)width / iDpi) * 2.54 * lScale));
+            double dSourcePixels = iMapWidthPx[0] / (iMapWidthCm[0] / ((width / iDpi) * 2.54 * lScale));
             double dGroundCm = (dSourcePixels * iMapWidthCm[0] / iMapWidthPx[0]);
             return ((int)(meters * 100 * width / dGroundCm));
         }
@@ -2328,8 +2323,8 @@ namespace GeoViewer
             // 600.
             if (VerticalScroll.Visible || HorizontalScroll.Visible)
                 AutoScrollPosition = new Point(
-                    iWholeWidth / 2 - (int)((iWholeWidth / ((float)iWholeWidth / (float)iWidth)) / 2.0f),
-                    iWholeHeight / 2 - (int)((iWholeHeight / ((float)iWholeHeight / (float)iHeight)) / 2.0f));
+                    iWholeWidth / 2 - (int)((iWholeWidth / ((float)iWholeWidth / iWidth)) / 2.0f),
+                    iWholeHeight / 2 - (int)((iWholeHeight / ((float)iWholeHeight / iHeight)) / 2.0f));
         }
 
         private void button3_GotFocus(object sender, EventArgs e)
@@ -3425,7 +3420,6 @@ namespace GeoViewer
             if (iPrintPolter == posPolter1.Length)
                 return true;
 
-            position oldCent = posCenter[0];
             position oldPol = posPolter[0];
             // The active position takes the marker's place for this paint. Afterwards only its
             // symbol is restored.
@@ -4025,8 +4019,6 @@ namespace GeoViewer
 
         private string strinipath;
         private string strpositionpath;
-        private int contextX;
-        private int contextY;
         private double easting;
         private double northing;
         private Rectangle rectPrintArea = Rectangle.Empty;
@@ -4045,8 +4037,6 @@ namespace GeoViewer
         public Esri.ArcGISRuntime.Mapping.ArcGISTiledLayer tiledlayer;
         private System.Windows.Forms.Panel panel3;
         private System.Windows.Forms.PictureBox pictureBox1;
-
-        private int iFixtasten = 0;
 
         private System.ComponentModel.IContainer components = null;
 
