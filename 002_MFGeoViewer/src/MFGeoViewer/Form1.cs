@@ -78,14 +78,12 @@ namespace MFGeoViewer
         private double ykoord_text;
         private bool bText = false;
         private bool bListeninformation = false;
-        private bool bPrintscreen = false;
         private bool bFormatPdf = false;
         public bool bAbfuhrkarte = false;
         public bool bFirstPaint = true;
         public int iPrintPolter = -1;
         public int iMarkText = -1;
         public bool bCanSetPolter = true;
-        private bool bPaint = false;
         private int iErstinitialisierung = 0;
         private int iTouch = 10;
         private string standort = null;
@@ -234,8 +232,8 @@ namespace MFGeoViewer
             }
             // x holds longitude and y holds latitude throughout, including the database and KML
             // writers.
-            rec_coordx = (double)e.Position.Location.Longitude;
-            rec_coordy = (double)e.Position.Location.Latitude;
+            rec_coordx = e.Position.Location.Longitude;
+            rec_coordy = e.Position.Location.Latitude;
         }
 
         /// <summary>
@@ -247,10 +245,8 @@ namespace MFGeoViewer
         {
             int i, j;
             string strPath = "";
-            string str;
             string strLizenz = null;
             IniParser iniArgs;
-            string str1, str2, str3;
             MapCache mc;
             Map[] map;
             string ret;
@@ -280,9 +276,6 @@ namespace MFGeoViewer
                 }
             }
 
-            str1 = null;
-            str2 = null;
-            str3 = null;
             // From here strIniPath is the full file path, not a folder. The map control receives
             // that file path.
             Program.strIniPath += Path.DirectorySeparatorChar + "MF.GeoViewer.ini";
@@ -633,7 +626,6 @@ namespace MFGeoViewer
                 zonenumber = new int[strMapPath.Length];
                 iBlockWidth = new int[strMapPath.Length];
                 iBlockHeight = new int[strMapPath.Length];
-                iMatrixY = new double[strMapPath.Length];
                 iMatrixX = new double[strMapPath.Length];
                 iMatrixY = new double[strMapPath.Length];
                 iMapWidthPx = new double[strMapPath.Length];
@@ -1620,7 +1612,6 @@ namespace MFGeoViewer
                     timer2.Enabled = true;
                     return;
                 }
-                bPrintscreen = true;
                 if (geoViewerControl1.iPrintPolter == -1)
                 {
                     // The file name is prefix#US#id#text for the overview and prefix#EZ#id#text
@@ -1881,8 +1872,8 @@ namespace MFGeoViewer
                 {
                     // Subtracting the corner from PixToAbsX of a pixel delta turns the delta into
                     // map units. That is added to the point's stored position.
-                    geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X = geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X - geoViewerControl1.posCorner[0].X + geoViewerControl1.PixToAbsX((double)(e.X - iMouseDownX), 0);
-                    geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y = geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y - geoViewerControl1.posCorner[0].Y + geoViewerControl1.PixToAbsY((double)(e.Y - iMouseDownY), 0);
+                    geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X = geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X - geoViewerControl1.posCorner[0].X + geoViewerControl1.PixToAbsX(e.X - iMouseDownX, 0);
+                    geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y = geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y - geoViewerControl1.posCorner[0].Y + geoViewerControl1.PixToAbsY(e.Y - iMouseDownY, 0);
                     geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].XKoord = geoViewerControl1.KoordFromPixX(geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X, geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y);
                     geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].YKoord = geoViewerControl1.KoordFromPixY(geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X, geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y);
 
@@ -1891,8 +1882,8 @@ namespace MFGeoViewer
                 }
                 if (bDragDropText)
                 {
-                    geoViewerControl1.posText[geoViewerControl1.iMarkText].X = geoViewerControl1.posText[geoViewerControl1.iMarkText].X - geoViewerControl1.posCorner[0].X + geoViewerControl1.PixToAbsX((double)(e.X - iMouseDownX), 0);
-                    geoViewerControl1.posText[geoViewerControl1.iMarkText].Y = geoViewerControl1.posText[geoViewerControl1.iMarkText].Y - geoViewerControl1.posCorner[0].Y + geoViewerControl1.PixToAbsY((double)(e.Y - iMouseDownY), 0);
+                    geoViewerControl1.posText[geoViewerControl1.iMarkText].X = geoViewerControl1.posText[geoViewerControl1.iMarkText].X - geoViewerControl1.posCorner[0].X + geoViewerControl1.PixToAbsX(e.X - iMouseDownX, 0);
+                    geoViewerControl1.posText[geoViewerControl1.iMarkText].Y = geoViewerControl1.posText[geoViewerControl1.iMarkText].Y - geoViewerControl1.posCorner[0].Y + geoViewerControl1.PixToAbsY(e.Y - iMouseDownY, 0);
 
                     // Free text stores geographic coordinates as well, so they are recomputed from
                     // the new map position before saving.
@@ -1972,8 +1963,8 @@ namespace MFGeoViewer
                     }
                     // A press on neither the label nor the symbol moves the marked element to the
                     // tap position and relayouts.
-                    geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X = geoViewerControl1.PixToAbsX((double)e.X, 0);
-                    geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y = geoViewerControl1.PixToAbsY((double)e.Y, 0);
+                    geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X = geoViewerControl1.PixToAbsX(e.X, 0);
+                    geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y = geoViewerControl1.PixToAbsY(e.Y, 0);
                     geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].XKoord = geoViewerControl1.KoordFromPixX(geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X, geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y);
                     geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].YKoord = geoViewerControl1.KoordFromPixY(geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X, geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y);
                     geoViewerControl1.PerformOptimalLayout();
@@ -1995,8 +1986,8 @@ namespace MFGeoViewer
                             }
                         }
                     }
-                    geoViewerControl1.posText[geoViewerControl1.iMarkText].X = geoViewerControl1.PixToAbsX((double)e.X, 0);
-                    geoViewerControl1.posText[geoViewerControl1.iMarkText].Y = geoViewerControl1.PixToAbsY((double)e.Y, 0);
+                    geoViewerControl1.posText[geoViewerControl1.iMarkText].X = geoViewerControl1.PixToAbsX(e.X, 0);
+                    geoViewerControl1.posText[geoViewerControl1.iMarkText].Y = geoViewerControl1.PixToAbsY(e.Y, 0);
                     geoViewerControl1.posText[geoViewerControl1.iMarkText].XKoord = geoViewerControl1.KoordFromPixX(geoViewerControl1.posText[geoViewerControl1.iMarkText].X, geoViewerControl1.posText[geoViewerControl1.iMarkText].Y);
                     geoViewerControl1.posText[geoViewerControl1.iMarkText].YKoord = geoViewerControl1.KoordFromPixY(geoViewerControl1.posText[geoViewerControl1.iMarkText].X, geoViewerControl1.posText[geoViewerControl1.iMarkText].Y);
                     geoViewerControl1.PerformOptimalLayout();
@@ -2210,87 +2201,66 @@ namespace MFGeoViewer
 
                 if (bDragDropText)
                 {
-                    geoViewerControl1.posText[geoViewerControl1.iMarkText].X = geoViewerControl1.posText[geoViewerControl1.iMarkText].X - geoViewerControl1.posCorner[0].X + geoViewerControl1.PixToAbsX((double)(e.X - iMouseDownX), 0);
-                    geoViewerControl1.posText[geoViewerControl1.iMarkText].Y = geoViewerControl1.posText[geoViewerControl1.iMarkText].Y - geoViewerControl1.posCorner[0].Y + geoViewerControl1.PixToAbsY((double)(e.Y - iMouseDownY), 0);
+                    geoViewerControl1.posText[geoViewerControl1.iMarkText].X = geoViewerControl1.posText[geoViewerControl1.iMarkText].X - geoViewerControl1.posCorner[0].X + geoViewerControl1.PixToAbsX(e.X - iMouseDownX, 0);
+                    geoViewerControl1.posText[geoViewerControl1.iMarkText].Y = geoViewerControl1.posText[geoViewerControl1.iMarkText].Y - geoViewerControl1.posCorner[0].Y + geoViewerControl1.PixToAbsY(e.Y - iMouseDownY, 0);
                 }
 
                 if (bDragDropSymbol)
                 {
-                    geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X = geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X - geoViewerControl1.posCorner[0].X + geoViewerControl1.PixToAbsX((double)(e.X - iMouseDownX), 0);
-                    geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y = geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y - geoViewerControl1.posCorner[0].Y + geoViewerControl1.PixToAbsY((double)(e.Y - iMouseDownY), 0);
+                    geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X = geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X - geoViewerControl1.posCorner[0].X + geoViewerControl1.PixToAbsX(e.X - iMouseDownX, 0);
+                    geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y = geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y - geoViewerControl1.posCorner[0].Y + geoViewerControl1.PixToAbsY(e.Y - iMouseDownY, 0);
 
 
                 }
 
                 // The following values give the screen extent of the dragged element and its label
                 // before this step, so only that area needs repainting.
-                int exo = 0, eyo = 0;
-                int exs = 0, eys = 0;
-                int elo = 0, elu = 0;
-                int eru = 0, ero = 0;
-                int erx = 0, ery = 0;
-                int elx = 0, ely = 0;
-                int erox = 0, erey = 0;
-                int elux = 0, elox = 0;
-                int erux = 0, eruy = 0;
-                int elox1 = 0, eloy1 = 0;
+                int iPointX = 0, iPointY = 0;
+                int iSymbolLeft = 0, iSymbolRight = 0;
+                int iSymbolTop = 0, iSymbolBottom = 0;
+                int iLabelLeft = 0, iLabelTop = 0;
+                int iLabelRight = 0, iLabelBottom = 0;
 
                 if (bDragDropLabel)
                 {
-                    exo = (int)geoViewerControl1.AbsToPixX(geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X, 0);
-                    eyo = (int)geoViewerControl1.AbsToPixY(geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y, 0);
+                    iPointX = (int)geoViewerControl1.AbsToPixX(geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X, 0);
+                    iPointY = (int)geoViewerControl1.AbsToPixY(geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y, 0);
                 }
 
                 if (bDragDropSymbol)
                 {
-                    exo = (int)geoViewerControl1.AbsToPixX(geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X, 0);
-                    eyo = (int)geoViewerControl1.AbsToPixY(geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y, 0);
+                    iPointX = (int)geoViewerControl1.AbsToPixX(geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].X, 0);
+                    iPointY = (int)geoViewerControl1.AbsToPixY(geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].Y, 0);
                 }
 
                 if (bDragDropLabel)
                 {
-                    elo = exo - geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
-                    eru = eyo - geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
-                    erox = elo + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_X;
-                    erey = eru + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_Y;
-                    elux = elo + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_X + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].rect.Width;
-                    eruy = eru + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_Y;
-                    elox = elo + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_X;
-                    eloy1 = eru + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_Y + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].rect.Height;
-                    elox1 = elo + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_X + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].rect.Width;
-                    eloy1 = eru + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_Y + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].rect.Height;
+                    iSymbolLeft = iPointX - geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
+                    iSymbolTop = iPointY - geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
+                    iLabelLeft = iSymbolLeft + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_X;
+                    iLabelTop = iSymbolTop + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_Y;
+                    iLabelRight = iSymbolLeft + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_X + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].rect.Width;
+                    iLabelBottom = iSymbolTop + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_Y + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].rect.Height;
 
                 }
 
                 if (bDragDropText)
                 {
-                    erox = geoViewerControl1.posText[geoViewerControl1.iMarkText].rect.Left;
-                    erey = geoViewerControl1.posText[geoViewerControl1.iMarkText].rect.Top;
-                    elux = geoViewerControl1.posText[geoViewerControl1.iMarkText].rect.Right;
-                    eruy = geoViewerControl1.posText[geoViewerControl1.iMarkText].rect.Top;
-                    elox = geoViewerControl1.posText[geoViewerControl1.iMarkText].rect.Left;
-                    eloy1 = geoViewerControl1.posText[geoViewerControl1.iMarkText].rect.Bottom;
-                    elox1 = geoViewerControl1.posText[geoViewerControl1.iMarkText].rect.Right;
-                    eloy1 = geoViewerControl1.posText[geoViewerControl1.iMarkText].rect.Bottom;
+                    iLabelLeft = geoViewerControl1.posText[geoViewerControl1.iMarkText].rect.Left;
+                    iLabelTop = geoViewerControl1.posText[geoViewerControl1.iMarkText].rect.Top;
+                    iLabelRight = geoViewerControl1.posText[geoViewerControl1.iMarkText].rect.Right;
+                    iLabelBottom = geoViewerControl1.posText[geoViewerControl1.iMarkText].rect.Bottom;
                 }
                 if (bDragDropSymbol)
                 {
-                    elo = exo - geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
-                    eru = eyo - geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
-                    elu = exo + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
-                    ero = eyo - geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
-                    erx = exo - geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
-                    ery = eyo + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
-                    elx = exo + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
-                    ely = eyo + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
-                    erox = elo + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_X;
-                    erey = eru + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_Y;
-                    elux = elo + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_X + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].rect.Width;
-                    eruy = eru + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_Y;
-                    elox = elo + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_X;
-                    eloy1 = eru + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_Y + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].rect.Height;
-                    elox1 = elo + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_X + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].rect.Width;
-                    eloy1 = eru + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_Y + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].rect.Height;
+                    iSymbolLeft = iPointX - geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
+                    iSymbolTop = iPointY - geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
+                    iSymbolRight = iPointX + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
+                    iSymbolBottom = iPointY + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].symbol.Size / 2;
+                    iLabelLeft = iSymbolLeft + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_X;
+                    iLabelTop = iSymbolTop + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_Y;
+                    iLabelRight = iSymbolLeft + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_X + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].rect.Width;
+                    iLabelBottom = iSymbolTop + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].text_Y + geoViewerControl1.posPolter1[geoViewerControl1.iMarkPolter].rect.Height;
                 }
                 System.Drawing.Point pRectStart = new System.Drawing.Point();
                 System.Drawing.Point pRectEnd = new System.Drawing.Point();
@@ -2303,30 +2273,30 @@ namespace MFGeoViewer
                     // text, only the label box counts.
                     if (!geoViewerControl1.bShowConnectors || bDragDropText)
                     {
-                        elo = erox;
-                        eru = erey;
-                        exo = erox;
-                        eyo = erey;
+                        iSymbolLeft = iLabelLeft;
+                        iSymbolTop = iLabelTop;
+                        iPointX = iLabelLeft;
+                        iPointY = iLabelTop;
                     }
-                    if (exo < erox) pRectStart.X = exo;
-                    else pRectStart.X = erox;
-                    if (elux > exo) pRectEnd.X = elux;
-                    else pRectEnd.X = exo;
-                    if (eyo < erey) pRectStart.Y = eyo;
-                    else pRectStart.Y = erey;
-                    if (eyo > eloy1) pRectEnd.Y = eyo;
-                    else pRectEnd.Y = eloy1;
+                    if (iPointX < iLabelLeft) pRectStart.X = iPointX;
+                    else pRectStart.X = iLabelLeft;
+                    if (iLabelRight > iPointX) pRectEnd.X = iLabelRight;
+                    else pRectEnd.X = iPointX;
+                    if (iPointY < iLabelTop) pRectStart.Y = iPointY;
+                    else pRectStart.Y = iLabelTop;
+                    if (iPointY > iLabelBottom) pRectEnd.Y = iPointY;
+                    else pRectEnd.Y = iLabelBottom;
                 }
                 if (bDragDropSymbol)
                 {
-                    if (elo < erox) pRectStart.X = elo;
-                    else pRectStart.X = erox;
-                    if (elu > elux) pRectEnd.X = elu;
-                    else pRectEnd.X = elux;
-                    if (eru < erey) pRectStart.Y = eru;
-                    else pRectStart.Y = erey;
-                    if (ely > eloy1) pRectEnd.Y = ely;
-                    else pRectEnd.Y = eloy1;
+                    if (iSymbolLeft < iLabelLeft) pRectStart.X = iSymbolLeft;
+                    else pRectStart.X = iLabelLeft;
+                    if (iSymbolRight > iLabelRight) pRectEnd.X = iSymbolRight;
+                    else pRectEnd.X = iLabelRight;
+                    if (iSymbolTop < iLabelTop) pRectStart.Y = iSymbolTop;
+                    else pRectStart.Y = iLabelTop;
+                    if (iSymbolBottom > iLabelBottom) pRectEnd.Y = iSymbolBottom;
+                    else pRectEnd.Y = iLabelBottom;
                 }
 
                 // Widens the dirty rectangle by the movement on the side the element came from, so
