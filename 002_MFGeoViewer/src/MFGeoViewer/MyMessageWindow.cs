@@ -43,10 +43,9 @@ namespace MFGeoViewer
             {
                 if (!form1.bVollbild)
                 {
-                    IntPtr WParam = m.WParam;
-                    int pos = WParam.ToInt32();
-                    form1.Left = (int)(pos / 10000);
-                    form1.Top = (int)(pos % 10000);
+                    int pos = m.WParam.ToInt32();
+                    form1.Left = pos / 10000;
+                    form1.Top = pos % 10000;
                 }
             }
             if (m.Msg == Program._msgPosition || m.Msg == Program._msgNoPosition || m.Msg == Program._msgAllPositions)
@@ -137,21 +136,21 @@ namespace MFGeoViewer
                                 Symbol symbol = new Symbol();
                                 symbol.Form = SymbolForm.SymbolOrFirstChar;
                                 symbol.Bitmap = null;
-                                Style style2 = null;
+                                Style style = null;
                                 if (p.StyleUrl != null)
                                 {
-                                    style2 = FindStyle(p.StyleUrl, kml.Styles);
+                                    style = FindStyle(p.StyleUrl, kml.Styles);
                                 }
                                 else
                                 {
-                                    style2 = FindStyle(p.StyleUrl, p.Styles);
+                                    style = FindStyle(p.StyleUrl, p.Styles);
                                 }
                                 // An icon that can't be fetched or read leaves the placemark a label.
-                                if (style2 != null && style2.Icon != null)
+                                if (style != null && style.Icon != null)
                                 {
                                     try
                                     {
-                                        WebRequest request = WebRequest.Create(style2.Icon.Icon.Href);
+                                        WebRequest request = WebRequest.Create(style.Icon.Icon.Href);
                                         using (WebResponse response = request.GetResponse())
                                         using (Bitmap icon = new Bitmap(response.GetResponseStream()))
                                             symbol.Bitmap = new Bitmap(icon);
@@ -172,27 +171,27 @@ namespace MFGeoViewer
                             if (p.Geometry is Polygon)
                             {
                                 Polygon polygon = (Polygon)p.Geometry;
-                                Style style2 = null;
+                                Style style = null;
                                 if (p.StyleUrl != null)
                                 {
-                                    style2 = FindStyle(p.StyleUrl, kml.Styles);
+                                    style = FindStyle(p.StyleUrl, kml.Styles);
                                 }
                                 else
                                 {
-                                    style2 = FindStyle(p.StyleUrl, p.Styles);
+                                    style = FindStyle(p.StyleUrl, p.Styles);
                                 }
                                 foreach (var coordinate in polygon.OuterBoundary.LinearRing.Coordinates)
                                 {
                                     form1.geoViewerControl1.PointAddNoPaint(-1, "", coordinate.Longitude, coordinate.Latitude, null, null, form1.font2, polter);
-                                    if (style2 != null && style2.Line != null)
+                                    if (style != null && style.Line != null)
                                     {
-                                        if (style2.Line.Color.HasValue)
+                                        if (style.Line.Color.HasValue)
                                         {
-                                            form1.geoViewerControl1.posPolter1[form1.geoViewerControl1.posPolter1.Length - 1].linecolor = Color.FromArgb(style2.Line.Color.Value.Alpha, style2.Line.Color.Value.Red, style2.Line.Color.Value.Green, style2.Line.Color.Value.Blue);
+                                            form1.geoViewerControl1.posPolter1[form1.geoViewerControl1.posPolter1.Length - 1].linecolor = Color.FromArgb(style.Line.Color.Value.Alpha, style.Line.Color.Value.Red, style.Line.Color.Value.Green, style.Line.Color.Value.Blue);
                                         }
-                                        if (style2.Line.Width.HasValue)
+                                        if (style.Line.Width.HasValue)
                                         {
-                                            form1.geoViewerControl1.posPolter1[form1.geoViewerControl1.posPolter1.Length - 1].linewidth = (float)style2.Line.Width.Value;
+                                            form1.geoViewerControl1.posPolter1[form1.geoViewerControl1.posPolter1.Length - 1].linewidth = (float)style.Line.Width.Value;
                                         }
                                     }
                                 }
@@ -201,27 +200,27 @@ namespace MFGeoViewer
                             if (p.Geometry is LineString)
                             {
                                 LineString lineString = (LineString)p.Geometry;
-                                Style style2 = null;
+                                Style style = null;
                                 if (p.StyleUrl != null)
                                 {
-                                    style2 = FindStyle(p.StyleUrl, kml.Styles);
+                                    style = FindStyle(p.StyleUrl, kml.Styles);
                                 }
                                 else
                                 {
-                                    style2 = FindStyle(p.StyleUrl, p.Styles);
+                                    style = FindStyle(p.StyleUrl, p.Styles);
                                 }
                                 foreach (var coordinate in lineString.Coordinates)
                                 {
                                     form1.geoViewerControl1.PointAddNoPaint(-1, "", coordinate.Longitude, coordinate.Latitude, null, null, form1.font2, polter);
-                                    if (style2 != null && style2.Line != null)
+                                    if (style != null && style.Line != null)
                                     {
-                                        if (style2.Line.Color.HasValue)
+                                        if (style.Line.Color.HasValue)
                                         {
-                                            form1.geoViewerControl1.posPolter1[form1.geoViewerControl1.posPolter1.Length - 1].linecolor = Color.FromArgb(style2.Line.Color.Value.Alpha, style2.Line.Color.Value.Red, style2.Line.Color.Value.Green, style2.Line.Color.Value.Blue);
+                                            form1.geoViewerControl1.posPolter1[form1.geoViewerControl1.posPolter1.Length - 1].linecolor = Color.FromArgb(style.Line.Color.Value.Alpha, style.Line.Color.Value.Red, style.Line.Color.Value.Green, style.Line.Color.Value.Blue);
                                         }
-                                        if (style2.Line.Width.HasValue)
+                                        if (style.Line.Width.HasValue)
                                         {
-                                            form1.geoViewerControl1.posPolter1[form1.geoViewerControl1.posPolter1.Length - 1].linewidth = (float)style2.Line.Width.Value;
+                                            form1.geoViewerControl1.posPolter1[form1.geoViewerControl1.posPolter1.Length - 1].linewidth = (float)style.Line.Width.Value;
                                         }
                                     }
                                 }
