@@ -2745,10 +2745,10 @@ namespace GeoViewer
             doc.AppendChild(p);
             node = doc.SelectSingleNode("GeoViewer");
 
-            for (int iMap = 0; iMap < 2; iMap++)
+            for (int iList = 0; iList < 2; iList++)
             {
                 int lMaxElements;
-                if (iMap == 0)
+                if (iList == 0)
                     lMaxElements = posPolter1.Length;
                 else
                     lMaxElements = posText.Length;
@@ -2756,7 +2756,7 @@ namespace GeoViewer
                 for (int i = 0; i < lMaxElements; i++)
                 {
                     position posTmp;
-                    if (iMap == 0)
+                    if (iList == 0)
                     {
                         posTmp = posPolter1[i];
                         p = doc.CreateElement("Point");
@@ -3033,10 +3033,10 @@ namespace GeoViewer
                 return false;
             }
 
-            for (int iMap = 0; iMap < 2; iMap++)
+            for (int iList = 0; iList < 2; iList++)
             {
                 position[] posCur;
-                if (iMap == 0)
+                if (iList == 0)
                     posCur = posPolter1;
                 else
                     posCur = posText;
@@ -3053,7 +3053,7 @@ namespace GeoViewer
                             if (posCur[k].ID != ID)
                                 posTmp[j++] = posCur[k];
 
-                        if (iMap == 0)
+                        if (iList == 0)
                             posPolter1 = posTmp;
                         else
                             posText = posTmp;
